@@ -1,0 +1,6 @@
+public partial class IndexOversit
+{
+    protected global::System.Web.UI.HtmlControls.HtmlForm form1;
+    protected global::System.Web.UI.ScriptManager ScriptManager1;
+    protected global::menu menu1;
+}

@@ -1,0 +1,5 @@
+namespace pHub {
+    public partial class _Default {
+        protected global::System.Web.UI.HtmlControls.HtmlForm form1;
+    }
+}

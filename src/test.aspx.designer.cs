@@ -1,0 +1,8 @@
+public partial class test
+{
+    protected global::System.Web.UI.HtmlControls.HtmlForm form1;
+
+    protected global::System.Web.UI.WebControls.GridView GridView1;
+
+    protected global::System.Web.UI.WebControls.Label message;
+}
