@@ -1,0 +1,4 @@
+// Shared namespace of the site, imported by DashboardViewXml.aspx.cs.
+namespace pHubShare
+{
+}
