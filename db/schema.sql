@@ -162,13 +162,13 @@ create function sp_hubinv_queryldp_plant(timeline int, start int, "end" int)
 returns table("Plant" text, "T" int, tamt float8) language sql stable as $$
     select * from hub_series('INV', 2, timeline, start, "end", false, false) $$;
 create function sp_hubinv_queryldp_oemcem(timeline int, start int, "end" int)
-returns table("OEM-CEM" text, "T" int, tamt float8) language sql stable as $$
+returns table("OEM_CEM" text, "T" int, tamt float8) language sql stable as $$
     select * from hub_series('INV', 3, timeline, start, "end", false, false) $$;
 create function sp_hubinv_queryldp_cemoem(timeline int, start int, "end" int)
-returns table("CEM-OEM" text, "T" int, tamt float8) language sql stable as $$
+returns table("CEM_OEM" text, "T" int, tamt float8) language sql stable as $$
     select * from hub_series('INV', 4, timeline, start, "end", false, false) $$;
 create function sp_hubinv_queryldp_cemloc(timeline int, start int, "end" int)
-returns table("CEM Location" text, "T" int, tamt float8) language sql stable as $$
+returns table("CEM_Location" text, "T" int, tamt float8) language sql stable as $$
     select * from hub_series('INV', 5, timeline, start, "end", false, false) $$;
 create function sp_hubinv_queryldp_cem(timeline int, start int, "end" int)
 returns table("CEM" text, "T" int, tamt float8) language sql stable as $$
@@ -180,42 +180,43 @@ create function sp_hubinv_queryldp_qty_plant(timeline int, start int, "end" int)
 returns table("Plant" text, "T" int, tamt float8) language sql stable as $$
     select * from hub_series('INV', 2, timeline, start, "end", false, true) $$;
 create function sp_hubinv_queryldp_qty_oemcem(timeline int, start int, "end" int)
-returns table("OEM-CEM" text, "T" int, tamt float8) language sql stable as $$
+returns table("OEM_CEM" text, "T" int, tamt float8) language sql stable as $$
     select * from hub_series('INV', 3, timeline, start, "end", false, true) $$;
 create function sp_hubinv_queryldp_qty_cemoem(timeline int, start int, "end" int)
-returns table("CEM-OEM" text, "T" int, tamt float8) language sql stable as $$
+returns table("CEM_OEM" text, "T" int, tamt float8) language sql stable as $$
     select * from hub_series('INV', 4, timeline, start, "end", false, true) $$;
 create function sp_hubinv_queryldp_qty_cemloc(timeline int, start int, "end" int)
-returns table("CEM Location" text, "T" int, tamt float8) language sql stable as $$
+returns table("CEM_Location" text, "T" int, tamt float8) language sql stable as $$
     select * from hub_series('INV', 5, timeline, start, "end", false, true) $$;
 create function sp_hubinv_queryldp_qty_cem(timeline int, start int, "end" int)
 returns table("CEM" text, "T" int, tamt float8) language sql stable as $$
     select * from hub_series('INV', 6, timeline, start, "end", false, true) $$;
 
--- By OEM, or by plant when isOEM is false.
+-- By OEM, or by plant when isOEM is false; the key column is named for both. Key names are
+-- plain words, since nRPT.getGridViewTable puts them into DataTable expressions.
 create function sp_hubinv_queryldp2(timeline int, start int, "end" int, isoem boolean)
-returns table("OEM/Plant" text, "T" int, tamt float8) language sql stable as $$
+returns table("Name" text, "T" int, tamt float8) language sql stable as $$
     select * from hub_series('INV', case when isoem then 1 else 2 end, timeline, start, "end", false, false) $$;
 create function sp_hubin_queryldp2(timeline int, start int, "end" int, isoem boolean)
-returns table("OEM/Plant" text, "T" int, tamt float8) language sql stable as $$
+returns table("Name" text, "T" int, tamt float8) language sql stable as $$
     select * from hub_series('IN', case when isoem then 1 else 2 end, timeline, start, "end", false, false) $$;
 create function sp_hubin_queryacl2(timeline int, start int, "end" int, isoem boolean)
-returns table("OEM/Plant" text, "T" int, tamt float8) language sql stable as $$
+returns table("Name" text, "T" int, tamt float8) language sql stable as $$
     select * from hub_series('IN', case when isoem then 1 else 2 end, timeline, start, "end", true, false) $$;
 create function sp_hubin_queryacl2plant(plant text, timeline int, start int, "end" int, isoem boolean)
-returns table("OEM/Plant" text, "T" int, tamt float8) language sql stable as $$
+returns table("Name" text, "T" int, tamt float8) language sql stable as $$
     select * from hub_series('IN', case when isoem then 1 else 2 end, timeline, start, "end", true, false, plant) $$;
 create function sp_hubout_queryldp2(timeline int, start int, "end" int, isoem boolean)
-returns table("OEM/Plant" text, "T" int, tamt float8) language sql stable as $$
+returns table("Name" text, "T" int, tamt float8) language sql stable as $$
     select * from hub_series('OUT', case when isoem then 1 else 2 end, timeline, start, "end", false, false) $$;
 create function sp_hubout_queryacl2(timeline int, start int, "end" int, isoem boolean)
-returns table("OEM/Plant" text, "T" int, tamt float8) language sql stable as $$
+returns table("Name" text, "T" int, tamt float8) language sql stable as $$
     select * from hub_series('OUT', case when isoem then 1 else 2 end, timeline, start, "end", true, false) $$;
 create function sp_hubout_queryacl2plant(plant text, timeline int, start int, "end" int, isoem boolean)
-returns table("OEM/Plant" text, "T" int, tamt float8) language sql stable as $$
+returns table("Name" text, "T" int, tamt float8) language sql stable as $$
     select * from hub_series('OUT', case when isoem then 1 else 2 end, timeline, start, "end", true, false, plant) $$;
 create function sp_hubout_queryfy2(start int, "end" int, isoem boolean, acl boolean)
-returns table("OEM/Plant" text, "T" int, tamt float8) language sql stable as $$
+returns table("Name" text, "T" int, tamt float8) language sql stable as $$
     select * from hub_series('OUT', case when isoem then 1 else 2 end, 1, start, "end", acl, false) $$;
 
 create function sp_getperioddate() returns table(period int) language sql stable as $$
@@ -230,6 +231,10 @@ returns table(lastdate int, qty float8) language sql stable as $$
 create function sp_hubin_lastpdayamt(inputtime int, bytimeline int)
 returns table(lastdate int, amount float8) language sql stable as $$
     select * from hub_last_day('IN', bytimeline, inputtime, false) $$;
+
+-- A figure in units of u (1 or 1000), rounded half away from zero.
+create function per_unit(x float8, u numeric) returns float8 language sql immutable as $$
+    select round(x::numeric / u)::float8 $$;
 
 -- Age of stock on a day in weeks' buckets (days 0-13, 14-27, 28-41, 42-55, 56-83, 84 on), and
 -- weeks to its due day (29 days or more, 22-28, 15-21, 8-14, 0-7; overdue 1-14, 15-28, 29 on).
@@ -269,10 +274,10 @@ language sql stable as $$
                  coalesce(sum(a8), 0) a8, coalesce(sum(a6), 0) a6, coalesce(sum(a4), 0) a4,
                  coalesce(sum(a2), 0) a2, coalesce(sum(a0), 0) a0, coalesce(sum(tr), 0) tr
           from f group by grouping sets ((oem, plant), ()))
-    select oem, plant, round(fc / u)::int, round(ia / u)::int, round(oa / u)::int, round((ia - oa) / u)::int,
-           round(fb / u)::int, round(fa / u)::int, round((fb - fa) / u)::int, round(a12 / u)::int,
-           round(a8 / u)::int, round(a6 / u)::int, round(a4 / u)::int, round(a2 / u)::int, round(a0 / u)::int,
-           round(tr / u)::int, round((a12 + a8 + a6 + a4 + a2 + a0 + tr) / u)::int
+    select oem, plant, per_unit(fc, u)::int, per_unit(ia, u)::int, per_unit(oa, u)::int, per_unit(ia - oa, u)::int,
+           per_unit(fb, u)::int, per_unit(fa, u)::int, per_unit(fb - fa, u)::int, per_unit(a12, u)::int,
+           per_unit(a8, u)::int, per_unit(a6, u)::int, per_unit(a4, u)::int, per_unit(a2, u)::int, per_unit(a0, u)::int,
+           per_unit(tr, u)::int, per_unit(a12 + a8 + a6 + a4 + a2 + a0 + tr, u)::int
     from g, d
     order by tot, oem, plant
 $$;
@@ -311,8 +316,8 @@ create function sp_hubinv_aginggetk(idate int, plantgroup boolean)
 returns table(oem text, plant text, over12weeks float8, over8weeks float8, over6weeks float8, over4weeks float8,
               over2weeks float8, lessthan2weeks float8, intransit float8, grandtotal float8)
 language sql stable as $$
-    select oem, plant, round(a12 / 1000), round(a8 / 1000), round(a6 / 1000), round(a4 / 1000), round(a2 / 1000),
-           round(a0 / 1000), round(tr / 1000), round(gt / 1000)
+    select oem, plant, per_unit(a12, 1000), per_unit(a8, 1000), per_unit(a6, 1000), per_unit(a4, 1000), per_unit(a2, 1000),
+           per_unit(a0, 1000), per_unit(tr, 1000), per_unit(gt, 1000)
     from sp_hubinv_agingget(idate, plantgroup) a(oem, plant, a12, a8, a6, a4, a2, a0, tr, gt) $$;
 
 -- Parts of an aging bucket: aged oversitstart to oversitend days; a negative start is in transit.
@@ -331,14 +336,14 @@ returns table(oem text, plant text, grandtotal float8, over4weekstodue float8, "
               overdue2to4weeks float8, overdue4weeks float8)
 language sql stable as $$
     select case when plantgroup then '' else s.oem end, case when plantgroup then s.plant else '' end,
-           round(sum(amount) / u), round(sum(case when dd >= 29 then amount else 0 end) / u),
-           round(sum(case when dd between 22 and 28 then amount else 0 end) / u),
-           round(sum(case when dd between 15 and 21 then amount else 0 end) / u),
-           round(sum(case when dd between 8 and 14 then amount else 0 end) / u),
-           round(sum(case when dd between 0 and 7 then amount else 0 end) / u),
-           round(sum(case when dd between -14 and -1 then amount else 0 end) / u),
-           round(sum(case when dd between -28 and -15 then amount else 0 end) / u),
-           round(sum(case when dd <= -29 then amount else 0 end) / u)
+           per_unit(sum(amount), u), per_unit(sum(case when dd >= 29 then amount else 0 end), u),
+           per_unit(sum(case when dd between 22 and 28 then amount else 0 end), u),
+           per_unit(sum(case when dd between 15 and 21 then amount else 0 end), u),
+           per_unit(sum(case when dd between 8 and 14 then amount else 0 end), u),
+           per_unit(sum(case when dd between 0 and 7 then amount else 0 end), u),
+           per_unit(sum(case when dd between -14 and -1 then amount else 0 end), u),
+           per_unit(sum(case when dd between -28 and -15 then amount else 0 end), u),
+           per_unit(sum(case when dd <= -29 then amount else 0 end), u)
     from hub_stock s, lateral (select s.due - s.day dd, case when unit = 1 then 1.0 else 1000.0 end u) x
     where s.day = d8(idate)
     group by 1, 2, u order by 1, 2 $$;
