@@ -8,12 +8,13 @@ function calendar(box) {
     var pick = document.createElement('input'), m = /^(\d+)\/(\d+)\/(\d{4})$/.exec(box.value);
     pick.type = 'date';
     if (m) pick.value = m[3] + '-' + ('0' + m[1]).slice(-2) + '-' + ('0' + m[2]).slice(-2);
+    var close = function () { pick.onblur = null; pick.parentNode.removeChild(pick); };
     pick.onchange = function () {
         var p = pick.value.split('-');
         if (p.length == 3) box.value = (+p[1]) + '/' + (+p[2]) + '/' + p[0];
-        pick.onblur();
+        close();
     };
-    pick.onblur = function () { if (pick.parentNode) pick.parentNode.removeChild(pick); };
+    pick.onblur = close;
     box.parentNode.insertBefore(pick, box.nextSibling);
     pick.focus();
     if (pick.showPicker) try { pick.showPicker(); } catch (e) { }
