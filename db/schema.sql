@@ -283,16 +283,17 @@ language sql stable as $$
 $$;
 
 -- The drill-downs of a summary figure: an empty oem or plant stands for all of them.
+create function hub_moved_parts(is_in boolean, idate int, oem text, plant text)
+returns table(oem text, plant text, part text, total float8) language sql stable as $$
+    select m.oem, m.plant, m.part, sum(m.amount) from hub_move m, hub_cols(3, fiscal_period(d8(idate)), fiscal_period(d8(idate))) c
+    where m.is_in = $1 and m.day between c.d1 and d8(idate) and $3 in ('', m.oem) and $4 in ('', m.plant)
+    group by 1, 2, 3 order by 1, 2, 3 $$;
 create function sp_hubsummary_gethubin(idate int, oem text, plant text)
 returns table(oem text, plant text, part text, total float8) language sql stable as $$
-    select m.oem, m.plant, m.part, sum(m.amount) from hub_move m, hub_cols(3, fiscal_period(d8(idate)), fiscal_period(d8(idate))) c
-    where m.is_in and m.day between c.d1 and d8(idate) and $2 in ('', m.oem) and $3 in ('', m.plant)
-    group by 1, 2, 3 order by 1, 2, 3 $$;
+    select * from hub_moved_parts(true, idate, oem, plant) $$;
 create function sp_hubsummary_gethubout(idate int, oem text, plant text)
 returns table(oem text, plant text, part text, total float8) language sql stable as $$
-    select m.oem, m.plant, m.part, sum(m.amount) from hub_move m, hub_cols(3, fiscal_period(d8(idate)), fiscal_period(d8(idate))) c
-    where not m.is_in and m.day between c.d1 and d8(idate) and $2 in ('', m.oem) and $3 in ('', m.plant)
-    group by 1, 2, 3 order by 1, 2, 3 $$;
+    select * from hub_moved_parts(false, idate, oem, plant) $$;
 create function sp_hubsummary_getfgdetail(idate int, oem text, plant text)
 returns table(oem text, plant text, part text, available float8, backlog float8) language sql stable as $$
     select f.oem, f.plant, f.part, sum(f.available), sum(f.backlog) from fg_backlog f
