@@ -81,8 +81,9 @@ create view hub_posting as
     union all
     select case when is_in then 'IN' else 'OUT' end, day, oem, '', '', plant, part, amount, 0 from hub_move;
 
+-- The day of a yyyyMMdd int; no day for the 0 that aging.asmx sends for a date it can't read.
 create function d8(i int) returns date language sql immutable as $$
-    select to_date(i::text, 'YYYYMMDD')
+    select to_date(nullif(i, 0)::text, 'YYYYMMDD')
 $$;
 
 create function i8(d date) returns int language sql immutable as $$

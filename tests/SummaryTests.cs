@@ -85,7 +85,7 @@ public class SummaryTests
 
         Assert.Contains("<td>SUM-A</td><td>P01</td><td>X1</td><td align='right'>1,000.00</td>",
             b.Service("getAgingPartsAmt", "{\"datename\":\"6/11/2014\",\"oem\":\"SUM-A\",\"plant\":\"\",\"startOV\":84,\"endOV\":99999}"));
-        Assert.Contains("SqlException", b.Service("getAging", "{\"datename\":\"no date\",\"siteonly\":false,\"isK\":false}"));
+        Assert.Contains("No Aging record  on no date", b.Service("getAging", "{\"datename\":\"no date\",\"siteonly\":false,\"isK\":false}"));
     }
 
     [Fact]
