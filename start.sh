@@ -18,14 +18,18 @@ if ! dpkg -s $pkgs >/dev/null 2>&1; then
     DEBIAN_FRONTEND=noninteractive apt-get install -y -q --no-install-recommends $pkgs
 fi
 
-# What an earlier start (or a package's own start) left running.
-pkill -f fastcgi-mono-server4 || true
-pkill -x nginx || true
-pkill -x slapd || true
-pkill -f TdsStub.dll || true
-pkill -f "aiosmtpd -n" || true
-sleep 1
+# What an earlier start left running: the servers whose pids it kept in $run. The nginx and slapd
+# that Debian's packages start on the ports the site needs stop through their own service scripts.
 mkdir -p $run
+for f in $run/*.pid; do
+    [ -e "$f" ] || continue
+    pid=$(cat "$f")
+    kill "$pid" 2>/dev/null || true
+    for i in $(seq 50); do kill -0 "$pid" 2>/dev/null || break; sleep 0.1; done
+    rm -f "$f"
+done
+service nginx stop >/dev/null 2>&1 || true
+service slapd stop >/dev/null 2>&1 || true
 
 # The database, and the SQL Server stand-in in front of it on 127.0.0.1:1433.
 cluster=$(pg_lsclusters -h | head -1 | awk '{print $1 " " $2}')
@@ -40,6 +44,7 @@ if ! su postgres -c "psql -tAc \"select 1 from pg_database where datname = 'phub
 fi
 dotnet build -v q -c Release stubs/tds
 setsid nohup dotnet stubs/tds/bin/Release/net10.0/TdsStub.dll 1433 "$pg" > $run/tds.log 2>&1 < /dev/null &
+echo $! > $run/tds.pid
 
 # The directory stand-in: slapd on 127.0.0.1:389, loaded afresh from stubs/ldap.
 rm -rf $run/ldap && mkdir -p $run/ldap
@@ -49,11 +54,13 @@ slapd -f stubs/ldap/slapd.conf -h ldap://127.0.0.1:389/
 # The mail server for mail.corp.example: aiosmtpd on 127.0.0.1:25, printing each message.
 grep -q "mail.corp.example" /etc/hosts || echo "127.0.0.1 mail.corp.example" >> /etc/hosts
 setsid nohup /usr/bin/python3 -u -m aiosmtpd -n -l 127.0.0.1:25 > $run/smtpd.log 2>&1 < /dev/null &
+echo $! > $run/smtpd.pid
 
 # The site: its build into src/bin, then fastcgi-mono-server4 behind nginx on 127.0.0.1:80.
 dotnet build -v q src/pHub.csproj
 setsid nohup fastcgi-mono-server4 /applications=/:$top/src/,/ws:$top/stubs/sso/ /socket=tcp:127.0.0.1:9000 \
     /logfile=$run/fastcgi.log > $run/fastcgi.out 2>&1 < /dev/null &
+echo $! > $run/fastcgi.pid
 nginx -p "$top/" -c conf/nginx.conf
 
 # Ready when the sign-on service answers through the site (the first requests compile pages).
