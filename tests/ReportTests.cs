@@ -1,3 +1,4 @@
+using System.Data.SqlClient;
 using Xunit;
 
 /// <summary>
@@ -10,14 +11,14 @@ public class ReportTests
 
     static void Stock(string fy, string rows)
     {
-        Db.Exec("delete from hub_stock where day between '" + fy + "-04-01' and '" + (int.Parse(fy) + 1) + "-03-31';" +
-                "insert into hub_stock (day, oem, cem, cem_location, plant, part, amount, qty) values " + rows);
+        Db.Exec("delete from hub_stock where day between make_date(@fy, 4, 1) and make_date(@fy + 1, 3, 31)", new SqlParameter("@fy", int.Parse(fy)));
+        Db.Exec("insert into hub_stock (day, oem, cem, cem_location, plant, part, amount, qty) values " + rows);
     }
 
     static void Moves(string fy, string rows)
     {
-        Db.Exec("delete from hub_move where day between '" + fy + "-04-01' and '" + (int.Parse(fy) + 1) + "-03-31';" +
-                "insert into hub_move (day, is_in, oem, plant, part, amount) values " + rows);
+        Db.Exec("delete from hub_move where day between make_date(@fy, 4, 1) and make_date(@fy + 1, 3, 31)", new SqlParameter("@fy", int.Parse(fy)));
+        Db.Exec("insert into hub_move (day, is_in, oem, plant, part, amount) values " + rows);
     }
 
     static Browser Inventory()

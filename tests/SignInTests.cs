@@ -1,10 +1,11 @@
 using System.Data;
+using System.Data.SqlClient;
 using Xunit;
 
 /// <summary>Start page, sign-in through the sign-on stand-in and the directory, sign-out, log.</summary>
 public class SignInTests
 {
-    static DataTable User(string uid) { return Db.Query("select * from sp_hubinv_getuser('" + uid + "')"); }
+    static DataTable User(string uid) { return Db.Query("select * from sp_hubinv_getuser(@uid)", new SqlParameter("@uid", uid)); }
 
     [Fact]
     public void StartPageSendsASignedInUserToTheReport()

@@ -144,16 +144,17 @@ public static class Db
 {
     const string Conn = "Data Source=127.0.0.1,1433;Initial Catalog=YieldTrend;User ID=phub;Password=phub;Encrypt=false";
 
-    public static DataTable Query(string sql)
+    public static DataTable Query(string sql, params SqlParameter[] values)
     {
         using (SqlConnection c = new SqlConnection(Conn))
         using (SqlDataAdapter da = new SqlDataAdapter(sql, c))
         {
             DataTable dt = new DataTable();
+            da.SelectCommand.Parameters.AddRange(values);
             da.Fill(dt);
             return dt;
         }
     }
 
-    public static void Exec(string sql) { Query(sql); }
+    public static void Exec(string sql, params SqlParameter[] values) { Query(sql, values); }
 }
