@@ -3,759 +3,661 @@
 //
 // Usage: dotnet TdsStub.dll <port> <npgsql-connection-string>
 //
-// It speaks only the part of TDS 7.4 that System.Data.SqlClient (Mono 6.8, corefx) uses: PRELOGIN
-// without encryption, LOGIN7 with any credentials, RPC requests, SQL batches and attention. An RPC
-// for [sp_Name] with parameters @a, @b runs `SELECT * FROM sp_name(a => $1, b => $2)`. Output
-// parameters are not passed; they are answered from the columns of the same name in the first row.
-// Otherwise the rows go back as a result set. PostgreSQL errors become SQL Server errors (50000).
+// It speaks only the part of TDS 7.4 that Mono's System.Data.SqlClient uses here: PRELOGIN without
+// encryption, LOGIN7 with any credentials, RPC requests and SQL batches. An RPC for [sp_Name] with
+// parameters @a, @b runs SELECT * FROM "sp_name"("a" => $1, "b" => $2). Output parameters are not
+// passed; they are answered from the columns of the same name in the first row. Otherwise the rows
+// go back as result sets. PostgreSQL errors become SQL Server errors (50000).
 
+using System;
+using System.Collections.Generic;
 using System.Data;
-using System.Globalization;
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
-using System.Numerics;
 using System.Text;
 using System.Text.RegularExpressions;
+using System.Threading;
 using Npgsql;
 
-namespace TdsStub;
-
-static class Program
+namespace TdsStub
 {
-    static async Task<int> Main(string[] args)
+    public class Program
     {
-        if (args.Length != 2 || !ushort.TryParse(args[0], out ushort port))
+        public static void Main(string[] args)
         {
-            Console.Error.WriteLine("usage: TdsStub <port> <npgsql-connection-string>");
-            return 2;
-        }
-        await using var db = NpgsqlDataSource.Create(args[1]);
-        var listener = new TcpListener(IPAddress.Loopback, port);
-        listener.Start();
-        int spid = 50;
-        while (true)
-        {
-            var client = await listener.AcceptTcpClientAsync();
-            var session = new Session(client, db, (ushort)Interlocked.Increment(ref spid));
-            _ = Task.Run(session.RunAsync);
+            TcpListener listener = new TcpListener(IPAddress.Loopback, int.Parse(args[0]));
+            listener.Start();
+            while (true)
+            {
+                Session session = new Session(listener.AcceptTcpClient(), args[1]);
+                new Thread(session.run).Start();
+            }
         }
     }
-}
 
-/// <summary>One client connection, served request by request on one PostgreSQL connection.</summary>
-sealed class Session(TcpClient client, NpgsqlDataSource db, ushort spid)
-{
-    const byte PacketBatch = 0x01, PacketRpc = 0x03, PacketReply = 0x04, PacketAttention = 0x06,
-        PacketLogin = 0x10, PacketPrelogin = 0x12;
-    const int DefaultPacketSize = 4096;
-
-    readonly NetworkStream net = client.GetStream();
-    NpgsqlConnection? pg;
-    int packetSize = DefaultPacketSize;
-
-    public async Task RunAsync()
+    /// <summary>
+    /// One client connection, served request by request on one PostgreSQL connection.
+    /// </summary>
+    public class Session
     {
-        client.NoDelay = true;
-        try
+        const byte PacketBatch = 0x01, PacketRpc = 0x03, PacketReply = 0x04, PacketLogin = 0x10, PacketPrelogin = 0x12;
+        const int PacketSize = 4096;
+
+        private TcpClient client;
+        private NetworkStream net;
+        private NpgsqlConnection pg;
+
+        public Session(TcpClient client, string connectionString)
         {
-            while (await ReadMessageAsync() is { } message)
+            this.client = client;
+            net = client.GetStream();
+            pg = new NpgsqlConnection(connectionString);
+        }
+
+        public void run()
+        {
+            try
             {
-                var (type, payload) = message;
-                var reply = new TdsWriter();
-                int newPacketSize = packetSize;
-                try
+                byte[] header = new byte[8];
+                while (net.ReadAtLeast(header, 8, false) == 8)
                 {
-                    switch (type)
+                    // A message is a run of packets up to the one that ends it.
+                    MemoryStream message = new MemoryStream();
+                    while (true)
                     {
-                        case PacketPrelogin: Prelogin(reply); break;
-                        case PacketLogin: newPacketSize = Login(reply, payload); break;
-                        case PacketBatch: await BatchAsync(reply, payload); break;
-                        case PacketRpc: await RpcAsync(reply, payload); break;
-                        case PacketAttention: reply.Done(Tok.Done, DoneStatus.Attention, 0); break;
-                        default: throw new NotSupportedException($"TDS packet type 0x{type:X2} is not supported");
+                        byte[] data = new byte[(header[2] << 8 | header[3]) - 8];
+                        net.ReadExactly(data, 0, data.Length);
+                        message.Write(data, 0, data.Length);
+                        if ((header[1] & 0x01) != 0) break;
+                        net.ReadExactly(header, 0, 8);
+                    }
+                    TdsReader r = new TdsReader(message.ToArray());
+                    TdsWriter w = new TdsWriter();
+                    switch (header[0])
+                    {
+                        case PacketPrelogin: prelogin(w); break;
+                        case PacketLogin: login(w, r); break;
+                        case PacketBatch: batch(w, r); break;
+                        case PacketRpc: rpc(w, r); break;
+                        default: throw new NotSupportedException("TDS packet type " + header[0]);
+                    }
+                    send(w.toArray());
+                }
+            }
+            catch (IOException)
+            {
+            }
+            catch (Exception ex)
+            {
+                Console.Error.WriteLine("tds: " + ex.Message);
+            }
+            finally
+            {
+                pg.Dispose();
+                client.Dispose();
+            }
+        }
+
+        /// <summary>
+        /// Sends one reply message split into packets.
+        /// </summary>
+        private void send(byte[] payload)
+        {
+            int pos = 0;
+            byte packetId = 0;
+            do
+            {
+                int n = Math.Min(PacketSize - 8, payload.Length - pos);
+                byte[] packet = new byte[n + 8];
+                packet[0] = PacketReply;
+                packet[1] = (byte)(pos + n == payload.Length ? 0x01 : 0x00);
+                packet[2] = (byte)((n + 8) >> 8);
+                packet[3] = (byte)(n + 8);
+                packet[6] = ++packetId;
+                Array.Copy(payload, pos, packet, 8, n);
+                net.Write(packet, 0, packet.Length);
+                pos += n;
+            } while (pos < payload.Length);
+        }
+
+        /// <summary>
+        /// The server's version (15.0.2000) and ENCRYPT_NOT_SUP.
+        /// </summary>
+        private static void prelogin(TdsWriter w)
+        {
+            w.bytes(new byte[] { 0x00, 0, 11, 0, 6, 0x01, 0, 17, 0, 1, 0xFF, 15, 0, 0x07, 0xD0, 0, 0, 0x02 });
+        }
+
+        /// <summary>
+        /// Accepts any LOGIN7: the client's database, the collation its strings take, and the LOGINACK.
+        /// </summary>
+        private static void login(TdsWriter w, TdsReader r)
+        {
+            r.skip(68);
+            int dbOffset = r.u16();
+            int dbLength = r.u16();
+            r.seek(dbOffset);
+            string database = r.chars(dbLength);
+
+            w.envChange(1, database, "master");
+            w.u8(Tok.EnvChange);
+            w.u16(3 + TdsType.Collation.Length);
+            w.u8(7);
+            w.u8(TdsType.Collation.Length);
+            w.bytes(TdsType.Collation);
+            w.u8(0);
+
+            w.u8(Tok.LoginAck);
+            w.u16(1 + 4 + 1 + "TdsStub".Length * 2 + 4);
+            w.u8(1);                                   // interface: SQL_TSQL
+            w.bytes(new byte[] { 0x74, 0, 0, 0x04 }); // TDS 7.4
+            w.bVarChar("TdsStub");
+            w.bytes(new byte[] { 15, 0, 0x07, 0xD0 });
+            w.done(Tok.Done, 0, 0, 0);
+        }
+
+        private NpgsqlConnection connection()
+        {
+            if (pg.State != ConnectionState.Open)
+            {
+                pg.Close();
+                pg.Open();
+            }
+            return pg;
+        }
+
+        private void batch(TdsWriter w, TdsReader r)
+        {
+            r.skipHeaders();
+            string sql = r.chars(r.remaining() / 2);
+            TdsWriter reply = new TdsWriter();
+            try
+            {
+                using (NpgsqlCommand cmd = new NpgsqlCommand(sql, connection()))
+                {
+                    using (NpgsqlDataReader rd = cmd.ExecuteReader())
+                    {
+                        writeResultSets(reply, rd, Tok.Done);
                     }
                 }
-                catch (Exception ex) when (ex is not IOException)
-                {
-                    // A request the stub could not even parse: answer it as a failed batch.
-                    Report("request", ex.Message);
-                    reply = new TdsWriter();
-                    reply.Error(ex.Message, "");
-                    reply.Done(Tok.Done, DoneStatus.Error, 0);
-                }
-                await SendAsync(reply.ToArray());
-                packetSize = newPacketSize;
+                reply.done(Tok.Done, 0, 0, 0);
+                w.bytes(reply.toArray());
+            }
+            catch (Exception ex)
+            {
+                Console.Error.WriteLine("tds: batch: " + errorText(ex));
+                w.error(errorText(ex), "");
+                w.done(Tok.Done, DoneStatus.Error, 0, 0);
             }
         }
-        catch (Exception ex) when (ex is IOException or SocketException or ObjectDisposedException) { }
-        catch (Exception ex) { Report($"connection {spid}", ex.Message); }
-        finally
+
+        /// <summary>
+        /// One RPC: the procedure's name (sp_executesql, the only one sent by its id 10, or the
+        /// caller's), its option flags, then its parameters.
+        /// </summary>
+        private void rpc(TdsWriter w, TdsReader r)
         {
-            if (pg != null) await pg.DisposeAsync();
-            client.Dispose();
-        }
-    }
-
-    static void Report(string what, string message) =>
-        Console.Error.WriteLine($"tds: {what}: {message.ReplaceLineEndings(" ")}");
-
-    // ---- Packets ----
-
-    /// <summary>Reads packets up to the end-of-message one; null when the client has gone.</summary>
-    async Task<(byte Type, byte[] Payload)?> ReadMessageAsync()
-    {
-        var header = new byte[8];
-        var body = new MemoryStream();
-        while (true)
-        {
-            if (await net.ReadAtLeastAsync(header, 8, throwOnEndOfStream: false) < 8) return null;
-            int length = header[2] << 8 | header[3];
-            if (length < 8) throw new InvalidDataException("bad TDS packet length");
-            var data = new byte[length - 8];
-            await net.ReadExactlyAsync(data);
-            body.Write(data);
-            if ((header[1] & 0x01) != 0) return (header[0], body.ToArray());
-        }
-    }
-
-    /// <summary>Sends one reply message split into packets of the negotiated size.</summary>
-    async Task SendAsync(byte[] payload)
-    {
-        int chunk = packetSize - 8, pos = 0;
-        byte packetId = 0;
-        do
-        {
-            int n = Math.Min(chunk, payload.Length - pos);
-            var packet = new byte[n + 8];
-            packet[0] = PacketReply;
-            packet[1] = (byte)(pos + n == payload.Length ? 0x01 : 0x00);
-            packet[2] = (byte)((n + 8) >> 8);
-            packet[3] = (byte)(n + 8);
-            packet[4] = (byte)(spid >> 8);
-            packet[5] = (byte)spid;
-            packet[6] = ++packetId;
-            Array.Copy(payload, pos, packet, 8, n);
-            await net.WriteAsync(packet);
-            pos += n;
-        } while (pos < payload.Length);
-    }
-
-    // ---- Handshake ----
-
-    static void Prelogin(TdsWriter w)
-    {
-        (byte Option, byte[] Data)[] options =
-        [
-            (0x00, [15, 0, 0x07, 0xD0, 0, 0]), // VERSION 15.0.2000.0
-            (0x01, [0x02]),                    // ENCRYPTION: ENCRYPT_NOT_SUP
-            (0x02, [0x00]),                    // INSTOPT: instance matches
-            (0x03, []),                        // THREADID
-            (0x04, [0x00]),                    // MARS off
-        ];
-        int offset = options.Length * 5 + 1;
-        foreach (var (option, data) in options)
-        {
-            w.U8(option);
-            w.U16BE(offset);
-            w.U16BE(data.Length);
-            offset += data.Length;
-        }
-        w.U8(0xFF);
-        foreach (var (_, data) in options) w.Bytes(data);
-    }
-
-    /// <summary>Accepts any LOGIN7 and returns the packet size to use from now on.</summary>
-    static int Login(TdsWriter w, byte[] login)
-    {
-        var r = new TdsReader(login);
-        r.Skip(8);
-        int size = (int)r.U32();
-        size = size == 0 ? DefaultPacketSize : Math.Clamp(size, 512, 32767);
-        r.Skip(68 - 12);
-        int dbOffset = r.U16(), dbLength = r.U16();
-        string database = dbLength > 0 ? Encoding.Unicode.GetString(login, dbOffset, dbLength * 2) : "master";
-
-        w.EnvChange(1, database, "master");
-        w.U8(Tok.EnvChange); // collation SQL_Latin1_General_CP1_CI_AS
-        w.U16(1 + 1 + TdsType.Collation.Length + 1);
-        w.U8(7);
-        w.U8(TdsType.Collation.Length);
-        w.Bytes(TdsType.Collation);
-        w.U8(0);
-        w.EnvChange(4, size.ToString(CultureInfo.InvariantCulture), DefaultPacketSize.ToString(CultureInfo.InvariantCulture));
-
-        const string program = "TdsStub";
-        w.U8(Tok.LoginAck);
-        w.U16(1 + 4 + 1 + program.Length * 2 + 4);
-        w.U8(1);                    // interface: SQL_TSQL
-        w.Bytes([0x74, 0, 0, 0x04]); // TDS 7.4
-        w.BVarChar(program);
-        w.Bytes([15, 0, 0x07, 0xD0]);
-        w.Done(Tok.Done, 0, 0);
-        return size;
-    }
-
-    // ---- Requests ----
-
-    async Task<NpgsqlConnection> PgAsync()
-    {
-        if (pg is { State: ConnectionState.Open }) return pg;
-        if (pg != null) await pg.DisposeAsync();
-        pg = null;
-        return pg = await db.OpenConnectionAsync();
-    }
-
-    async Task BatchAsync(TdsWriter w, byte[] payload)
-    {
-        var r = new TdsReader(payload);
-        r.SkipAllHeaders();
-        string sql = r.Chars(r.Remaining / 2);
-        var reply = new TdsWriter();
-        try
-        {
-            await using var cmd = new NpgsqlCommand(sql, await PgAsync());
-            await using var rd = await cmd.ExecuteReaderAsync();
-            foreach (var set in await ReadResultSetsAsync(rd)) reply.ResultSet(set, Tok.Done);
-            int affected = rd.RecordsAffected;
-            reply.Done(Tok.Done, affected >= 0 ? DoneStatus.Count : 0, Math.Max(affected, 0));
-            w.Bytes(reply.ToArray());
-        }
-        catch (Exception ex)
-        {
-            string message = ErrorText(ex);
-            Report("batch", message);
-            w.Error(message, "");
-            w.Done(Tok.Done, DoneStatus.Error, 0);
-        }
-    }
-
-    sealed record Param(string Name, byte Status, TdsType Type, object Value)
-    {
-        public bool Output => (Status & 0x01) != 0;
-        public bool Default => (Status & 0x02) != 0;
-        public string Column => Name.TrimStart('@').ToLowerInvariant();
-    }
-
-    async Task RpcAsync(TdsWriter w, byte[] payload)
-    {
-        var r = new TdsReader(payload);
-        r.SkipAllHeaders();
-        while (r.Remaining > 0)
-        {
-            int nameLength = r.U16();
-            string proc = nameLength == 0xFFFF ? ProcIdName(r.U16()) : r.Chars(nameLength);
-            r.U16(); // option flags
-            var ps = new List<Param>();
-            while (r.Remaining > 0 && r.Peek < 0xFE)
+            r.skipHeaders();
+            int nameLength = r.u16();
+            string proc = "sp_executesql";
+            if (nameLength == 0xFFFF)
+                r.u16();
+            else
+                proc = r.chars(nameLength);
+            r.u16();
+            List<Param> ps = new List<Param>();
+            while (r.remaining() > 0)
             {
-                string name = r.Chars(r.U8());
-                byte status = r.U8();
-                var type = TdsType.Read(r);
-                ps.Add(new Param(name, status, type, type.ReadValue(r)));
+                ps.Add(new Param(r));
             }
-            bool more = r.Remaining > 0;
-            if (more) r.U8(); // batch separator
-            await RunProcAsync(w, proc, ps, more);
+
+            TdsWriter reply = new TdsWriter();
+            try
+            {
+                string name = proc.Replace("[", "").Replace("]", "").ToLowerInvariant();
+                List<Param> inputs = new List<Param>();
+                string sql;
+                if (name == "sp_executesql")
+                    sql = executeSql(ps, inputs);
+                else
+                    sql = callFunction(name, ps, inputs);
+
+                using (NpgsqlCommand cmd = new NpgsqlCommand(sql, connection()))
+                {
+                    foreach (Param p in inputs)
+                    {
+                        cmd.Parameters.Add(new NpgsqlParameter(null, p.value));
+                    }
+                    using (NpgsqlDataReader rd = cmd.ExecuteReader())
+                    {
+                        if (ps.Exists(delegate(Param p) { return p.output; }))
+                            writeOutputs(reply, rd, ps);
+                        else
+                        {
+                            writeResultSets(reply, rd, Tok.DoneInProc);
+                            reply.returnStatus();
+                        }
+                    }
+                }
+                reply.done(Tok.DoneProc, 0, 0, 0);
+                w.bytes(reply.toArray());
+            }
+            catch (Exception ex)
+            {
+                Console.Error.WriteLine("tds: " + proc + ": " + errorText(ex));
+                w.error(errorText(ex), proc);
+                w.done(Tok.DoneProc, DoneStatus.Error, 0, 0);
+            }
+        }
+
+        private static string errorText(Exception ex)
+        {
+            PostgresException pgError = ex as PostgresException;
+            if (pgError != null) return pgError.MessageText;
+            return ex.Message;
+        }
+
+        /// <summary>
+        /// sp_name(@a, @b) -> SELECT * FROM "sp_name"("a" => $1, "b" => $2), with the parameters
+        /// that are neither output nor DEFAULT.
+        /// </summary>
+        private static string callFunction(string name, List<Param> ps, List<Param> inputs)
+        {
+            List<string> args = new List<string>();
+            foreach (Param p in ps)
+            {
+                if (p.output || p.isDefault) continue;
+                inputs.Add(p);
+                args.Add("\"" + p.column() + "\" => $" + inputs.Count);
+            }
+            return "SELECT * FROM \"" + name + "\"(" + string.Join(", ", args) + ")";
+        }
+
+        /// <summary>
+        /// sp_executesql: the statement, its declarations, then the parameters, whose @names
+        /// become $n.
+        /// </summary>
+        private static string executeSql(List<Param> ps, List<Param> inputs)
+        {
+            Dictionary<string, int> index = new Dictionary<string, int>();
+            for (int i = 2; i < ps.Count; i++)
+            {
+                inputs.Add(ps[i]);
+                index[ps[i].column()] = inputs.Count;
+            }
+            return Regex.Replace((string)ps[0].value, @"@(\w+)", delegate(Match m)
+            {
+                int n;
+                if (index.TryGetValue(m.Groups[1].Value.ToLowerInvariant(), out n))
+                    return "$" + n;
+                return m.Value;
+            });
+        }
+
+        /// <summary>
+        /// Answers each output parameter from the column of its name in the first row, or with
+        /// the value it came with.
+        /// </summary>
+        private static void writeOutputs(TdsWriter w, NpgsqlDataReader rd, List<Param> ps)
+        {
+            Dictionary<string, object> row = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
+            if (rd.Read())
+            {
+                for (int i = 0; i < rd.FieldCount; i++)
+                {
+                    row[rd.GetName(i)] = rd.GetValue(i);
+                }
+            }
+            w.returnStatus();
+            for (int i = 0; i < ps.Count; i++)
+            {
+                Param p = ps[i];
+                if (!p.output) continue;
+                object value;
+                if (!row.TryGetValue(p.column(), out value)) value = p.value;
+                w.u8(Tok.ReturnValue);
+                w.u16(i);
+                w.bVarChar(p.name);
+                w.u8(0x01); // output parameter
+                w.le(0, 4); // user type
+                w.u16(0);   // flags
+                p.type.writeInfo(w);
+                p.type.writeValue(w, value);
+            }
+        }
+
+        /// <summary>
+        /// Writes every result set that has columns, each ended by a DONE token of the given kind.
+        /// </summary>
+        private static void writeResultSets(TdsWriter w, NpgsqlDataReader rd, byte doneToken)
+        {
+            do
+            {
+                if (rd.FieldCount == 0 || rd.GetDataTypeName(0) == "void") continue;
+                TdsType[] types = new TdsType[rd.FieldCount];
+                w.u8(Tok.ColMetadata);
+                w.u16(types.Length);
+                for (int i = 0; i < types.Length; i++)
+                {
+                    types[i] = TdsType.forColumn(rd.GetFieldType(i));
+                    w.le(0, 4);  // user type
+                    w.u16(0x01); // flags: nullable
+                    types[i].writeInfo(w);
+                    w.bVarChar(rd.GetName(i));
+                }
+                int rows = 0;
+                while (rd.Read())
+                {
+                    w.u8(Tok.Row);
+                    for (int i = 0; i < types.Length; i++)
+                    {
+                        types[i].writeValue(w, rd.GetValue(i));
+                    }
+                    rows++;
+                }
+                w.done(doneToken, DoneStatus.More | DoneStatus.Count, rows, 0xC1); // SELECT
+            } while (rd.NextResult());
         }
     }
 
-    static string ProcIdName(int id) => id == 10
-        ? "sp_executesql"
-        : throw new NotSupportedException($"RPC procedure id {id} is not supported");
-
-    async Task RunProcAsync(TdsWriter w, string proc, List<Param> ps, bool more)
+    /// <summary>
+    /// One RPC parameter: its name, status (output, DEFAULT), type and value.
+    /// </summary>
+    public class Param
     {
-        var reply = new TdsWriter();
-        try
-        {
-            string name = proc.Replace("[", "").Replace("]", "");
-            name = name[(name.LastIndexOf('.') + 1)..].ToLowerInvariant();
-            var (sql, inputs) = name == "sp_executesql" ? ExecuteSql(ps) : CallFunction(name, ps);
+        public string name;
+        public bool output, isDefault;
+        public TdsType type;
+        public object value;
 
-            await using var cmd = new NpgsqlCommand(sql, await PgAsync());
-            foreach (var p in inputs) cmd.Parameters.Add(new NpgsqlParameter { Value = ToPostgres(p.Value) });
-            await using var rd = await cmd.ExecuteReaderAsync();
-            if (ps.Any(p => p.Output))
+        public Param(TdsReader r)
+        {
+            name = r.chars(r.u8());
+            int status = r.u8();
+            output = (status & 0x01) != 0;
+            isDefault = (status & 0x02) != 0;
+            type = TdsType.read(r);
+            value = type.readValue(r);
+        }
+
+        /// <summary>
+        /// The name as PostgreSQL's argument or column: @isOEM -> isoem.
+        /// </summary>
+        public string column()
+        {
+            return name.TrimStart('@').ToLowerInvariant();
+        }
+    }
+
+    public class Tok
+    {
+        public const byte ColMetadata = 0x81, Error = 0xAA, ReturnValue = 0xAC, LoginAck = 0xAD,
+            ReturnStatus = 0x79, Row = 0xD1, EnvChange = 0xE3, Done = 0xFD, DoneProc = 0xFE, DoneInProc = 0xFF;
+    }
+
+    public class DoneStatus
+    {
+        public const int More = 0x01, Error = 0x02, Count = 0x10;
+    }
+
+    /// <summary>
+    /// The TDS types of the parameters the site sends (int, bit, nvarchar) and of the columns its
+    /// procedures return (int, float, bit, datetime2, nvarchar).
+    /// </summary>
+    public class TdsType
+    {
+        public const byte IntN = 0x26, BitN = 0x68, FltN = 0x6D, DateTime2N = 0x2A, NVarChar = 0xE7;
+
+        /// <summary>
+        /// SQL_Latin1_General_CP1_CI_AS.
+        /// </summary>
+        public static readonly byte[] Collation = new byte[] { 0x09, 0x04, 0xD0, 0x00, 0x34 };
+
+        public byte code;
+        public int maxLen;
+
+        public TdsType(byte code, int maxLen)
+        {
+            this.code = code;
+            this.maxLen = maxLen;
+        }
+
+        public static TdsType read(TdsReader r)
+        {
+            byte code = (byte)r.u8();
+            switch (code)
             {
-                var row = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
-                if (await rd.ReadAsync())
-                    for (int i = 0; i < rd.FieldCount; i++) row.TryAdd(rd.GetName(i), rd.GetValue(i));
-                reply.ReturnStatus(0);
-                for (int i = 0; i < ps.Count; i++)
-                {
-                    var p = ps[i];
-                    if (p.Output) reply.ReturnValue(i, p.Name, p.Type.Writable(), row.GetValueOrDefault(p.Column, p.Value));
-                }
+                case IntN:
+                case BitN:
+                    return new TdsType(code, r.u8());
+                case NVarChar:
+                    TdsType text = new TdsType(code, r.u16());
+                    r.skip(Collation.Length);
+                    return text;
+                default:
+                    throw new NotSupportedException("TDS parameter type " + code);
+            }
+        }
+
+        public object readValue(TdsReader r)
+        {
+            if (code == NVarChar)
+            {
+                int length = r.u16();
+                if (length == 0xFFFF) return DBNull.Value;
+                return r.chars(length / 2);
+            }
+            int n = r.u8();
+            if (n == 0) return DBNull.Value;
+            if (code == BitN) return r.u8() != 0;
+            return (int)r.le(n);
+        }
+
+        /// <summary>
+        /// The column type for a PostgreSQL column's .NET type: int4, float8, bool, timestamp, else text.
+        /// </summary>
+        public static TdsType forColumn(Type t)
+        {
+            if (t == typeof(int)) return new TdsType(IntN, 4);
+            if (t == typeof(double)) return new TdsType(FltN, 8);
+            if (t == typeof(bool)) return new TdsType(BitN, 1);
+            if (t == typeof(DateTime)) return new TdsType(DateTime2N, 7);
+            return new TdsType(NVarChar, 8000);
+        }
+
+        public void writeInfo(TdsWriter w)
+        {
+            w.u8(code);
+            if (code == NVarChar)
+            {
+                w.u16(maxLen);
+                w.bytes(Collation);
             }
             else
-            {
-                foreach (var set in await ReadResultSetsAsync(rd)) reply.ResultSet(set, Tok.DoneInProc);
-                reply.ReturnStatus(0);
-            }
-            reply.Done(Tok.DoneProc, more ? DoneStatus.More : 0, 0);
-            w.Bytes(reply.ToArray());
+                w.u8(maxLen); // the scale of DateTime2N
         }
-        catch (Exception ex)
+
+        public void writeValue(TdsWriter w, object value)
         {
-            string message = ErrorText(ex);
-            Report(proc, message);
-            w.Error(message, proc);
-            w.Done(Tok.DoneProc, DoneStatus.Error | (more ? DoneStatus.More : 0), 0);
+            if (value == DBNull.Value)
+            {
+                if (code == NVarChar)
+                    w.u16(0xFFFF);
+                else
+                    w.u8(0);
+                return;
+            }
+            switch (code)
+            {
+                case IntN:
+                    w.u8(4);
+                    w.le(Convert.ToInt32(value), 4);
+                    break;
+                case BitN:
+                    w.u8(1);
+                    w.u8(Convert.ToBoolean(value) ? 1 : 0);
+                    break;
+                case FltN:
+                    w.u8(8);
+                    w.le(BitConverter.DoubleToInt64Bits(Convert.ToDouble(value)), 8);
+                    break;
+                case DateTime2N:
+                    // 100 ns units of the day in 5 bytes, then days since 0001-01-01 in 3.
+                    DateTime t = (DateTime)value;
+                    w.u8(8);
+                    w.le(t.TimeOfDay.Ticks, 5);
+                    w.le(t.Ticks / TimeSpan.TicksPerDay, 3);
+                    break;
+                default:
+                    byte[] bytes = Encoding.Unicode.GetBytes(Convert.ToString(value));
+                    w.u16(bytes.Length);
+                    w.bytes(bytes);
+                    break;
+            }
         }
     }
 
-    /// <summary>sp_name(@a, @b) -> SELECT * FROM "sp_name"("a" => $1, "b" => $2).</summary>
-    static (string, List<Param>) CallFunction(string name, List<Param> ps)
+    /// <summary>
+    /// Reads little-endian TDS values from one request message.
+    /// </summary>
+    public class TdsReader
     {
-        var inputs = ps.Where(p => !p.Output && !p.Default).ToList();
-        var args = inputs.Select((p, i) => p.Name.Length == 0 ? $"${i + 1}" : $"{Quote(p.Column)} => ${i + 1}");
-        return ($"SELECT * FROM {Quote(name)}({string.Join(", ", args)})", inputs);
-    }
+        private byte[] buffer;
+        private int pos;
 
-    /// <summary>sp_executesql: statement, declarations, then the parameters, which become $n.</summary>
-    static (string, List<Param>) ExecuteSql(List<Param> ps)
-    {
-        if (ps.Count == 0 || ps[0].Value is not string statement)
-            throw new ArgumentException("sp_executesql needs a statement");
-        var inputs = ps.Skip(2).Where(p => !p.Output && !p.Default).ToList();
-        var index = inputs.Select((p, i) => (p.Column, i)).ToDictionary(x => x.Column, x => x.i + 1);
-        string sql = Regex.Replace(statement, @"@(\w+)",
-            m => index.TryGetValue(m.Groups[1].Value.ToLowerInvariant(), out int n) ? $"${n}" : m.Value);
-        return (sql, inputs);
-    }
-
-    static string Quote(string identifier) => "\"" + identifier.Replace("\"", "\"\"") + "\"";
-
-    static object ToPostgres(object value) => value switch
-    {
-        DateTimeOffset d => d.ToUniversalTime(),
-        _ => value,
-    };
-
-    static string ErrorText(Exception ex) => ex is PostgresException pg ? pg.MessageText : ex.Message;
-
-    /// <summary>Buffers every result set that has columns, with TDS types chosen from the values.</summary>
-    static async Task<List<ResultSet>> ReadResultSetsAsync(NpgsqlDataReader rd)
-    {
-        var sets = new List<ResultSet>();
-        do
+        public TdsReader(byte[] buffer)
         {
-            int n = rd.FieldCount;
-            if (n == 0 || (n == 1 && rd.GetPostgresType(0).InternalName == "void")) continue;
-            var rows = new List<object[]>();
-            while (await rd.ReadAsync())
-            {
-                var row = new object[n];
-                rd.GetValues(row);
-                rows.Add(row);
-            }
-            var names = new string[n];
-            var types = new TdsType[n];
+            this.buffer = buffer;
+        }
+
+        public void seek(int offset)
+        {
+            pos = offset;
+        }
+
+        public int remaining()
+        {
+            return buffer.Length - pos;
+        }
+
+        public void skip(int n)
+        {
+            pos += n;
+        }
+
+        /// <summary>
+        /// Skips ALL_HEADERS, whose first four bytes give its length.
+        /// </summary>
+        public void skipHeaders()
+        {
+            skip((int)le(4) - 4);
+        }
+
+        public int u8()
+        {
+            return buffer[pos++];
+        }
+
+        public int u16()
+        {
+            return (int)le(2);
+        }
+
+        public long le(int n)
+        {
+            long v = 0;
             for (int i = 0; i < n; i++)
             {
-                names[i] = rd.GetName(i);
-                types[i] = TdsType.ForColumn(rd.GetPostgresType(i).InternalName, rd.GetDataTypeName(i),
-                    rows.Select(row => row[i]));
+                v |= (long)buffer[pos++] << (8 * i);
             }
-            sets.Add(new ResultSet(names, types, rows));
-        } while (await rd.NextResultAsync());
-        return sets;
-    }
-}
+            return v;
+        }
 
-sealed record ResultSet(string[] Names, TdsType[] Types, List<object[]> Rows);
-
-static class Tok
-{
-    public const byte ColMetadata = 0x81, Error = 0xAA, ReturnValue = 0xAC, LoginAck = 0xAD,
-        ReturnStatus = 0x79, Row = 0xD1, EnvChange = 0xE3, Done = 0xFD, DoneProc = 0xFE, DoneInProc = 0xFF;
-}
-
-static class DoneStatus
-{
-    public const int More = 0x01, Error = 0x02, Count = 0x10, Attention = 0x20;
-}
-
-/// <summary>A TDS TYPE_INFO: the type code with its length, precision and scale.</summary>
-sealed record TdsType(byte Code, int MaxLen = 0, byte Precision = 0, byte Scale = 0)
-{
-    public const byte IntN = 0x26, BitN = 0x68, FltN = 0x6D, MoneyN = 0x6E, DateTimeN = 0x6F, Guid = 0x24,
-        DecimalN = 0x6A, NumericN = 0x6C, NVarChar = 0xE7, NChar = 0xEF, VarChar = 0xA7, Char = 0xAF,
-        VarBinary = 0xA5, Binary = 0xAD, DateN = 0x28, TimeN = 0x29, DateTime2N = 0x2A, DateTimeOffsetN = 0x2B;
-
-    /// <summary>SQL_Latin1_General_CP1_CI_AS.</summary>
-    public static readonly byte[] Collation = [0x09, 0x04, 0xD0, 0x00, 0x34];
-
-    const int Plp = 0xFFFF;
-    static readonly DateTime Epoch1900 = new(1900, 1, 1);
-
-    bool UShortLength => Code is NVarChar or NChar or VarChar or Char or VarBinary or Binary;
-
-    public static TdsType Read(TdsReader r)
-    {
-        byte code = r.U8();
-        switch (code)
+        public string chars(int n)
         {
-            case IntN or BitN or FltN or MoneyN or DateTimeN or Guid:
-                return new(code, r.U8());
-            case DecimalN or NumericN:
-                return new(code, r.U8(), r.U8(), r.U8());
-            case NVarChar or NChar or VarChar or Char:
-                var text = new TdsType(code, r.U16());
-                r.Skip(Collation.Length);
-                return text;
-            case VarBinary or Binary:
-                return new(code, r.U16());
-            case DateN:
-                return new(code);
-            case TimeN or DateTime2N or DateTimeOffsetN:
-                return new(code, Scale: r.U8());
-            default:
-                throw new NotSupportedException($"TDS parameter type 0x{code:X2} is not supported");
+            string s = Encoding.Unicode.GetString(buffer, pos, n * 2);
+            pos += n * 2;
+            return s;
         }
     }
 
-    public object ReadValue(TdsReader r)
+    /// <summary>
+    /// Builds one reply message out of TDS tokens.
+    /// </summary>
+    public class TdsWriter
     {
-        if (UShortLength)
+        private MemoryStream ms = new MemoryStream();
+
+        public byte[] toArray()
         {
-            byte[]? data;
-            if (MaxLen == Plp) data = r.Plp();
-            else
-            {
-                int length = r.U16();
-                data = length == 0xFFFF ? null : r.Bytes(length);
-            }
-            if (data == null) return DBNull.Value;
-            return Code switch
-            {
-                NVarChar or NChar => Encoding.Unicode.GetString(data),
-                VarChar or Char => Encoding.Latin1.GetString(data),
-                _ => data,
-            };
+            return ms.ToArray();
         }
-        int n = r.U8();
-        if (n == 0) return DBNull.Value;
-        switch (Code)
+
+        public void u8(int v)
         {
-            case IntN: return n switch { 1 or 2 => (object)(short)r.Le(n), 4 => (int)r.Le(4), _ => r.Le(8) };
-            case BitN: return r.U8() != 0;
-            case FltN: return n == 4 ? BitConverter.Int32BitsToSingle((int)r.Le(4)) : (object)BitConverter.Int64BitsToDouble(r.Le(8));
-            case MoneyN:
-                if (n == 4) return (int)r.Le(4) / 10000m;
-                long high = (int)r.Le(4);
-                return (high << 32 | r.Le(4)) / 10000m;
-            case DateTimeN:
-                if (n == 4) return Epoch1900.AddDays(r.Le(2)).AddMinutes(r.Le(2));
-                var day = Epoch1900.AddDays((int)r.Le(4));
-                return day.AddTicks((r.Le(4) * 100000 + 1) / 3); // 1/300 s units, rounded
-            case Guid: return new System.Guid(r.Bytes(16));
-            case DecimalN or NumericN:
-                bool negative = r.U8() == 0;
-                var bits = decimal.GetBits((decimal)new BigInteger(r.Bytes(n - 1), isUnsigned: true));
-                return new decimal(bits[0], bits[1], bits[2], negative, Scale);
-            case DateN: return DateOnly.FromDayNumber((int)r.Le(3));
-            case TimeN: return new TimeOnly(r.Le(n) * TimeFactor);
-            case DateTime2N:
+            ms.WriteByte((byte)v);
+        }
+
+        public void u16(int v)
+        {
+            le(v, 2);
+        }
+
+        public void le(long v, int n)
+        {
+            for (int i = 0; i < n; i++)
             {
-                long time = r.Le(n - 3) * TimeFactor;
-                return new DateTime(r.Le(3) * TimeSpan.TicksPerDay + time);
-            }
-            default: // DateTimeOffsetN: UTC date and time, then the offset, which PostgreSQL needs not
-            {
-                long time = r.Le(n - 5) * TimeFactor;
-                var utc = new DateTime(r.Le(3) * TimeSpan.TicksPerDay + time, DateTimeKind.Utc);
-                r.Skip(2);
-                return new DateTimeOffset(utc);
+                u8((int)(v >> (8 * i)));
             }
         }
-    }
 
-    long TimeFactor => (long)Math.Pow(10, 7 - Scale);
-
-    int TimeLength => Scale <= 2 ? 3 : Scale <= 4 ? 4 : 5;
-
-    /// <summary>The result column type for a PostgreSQL type and the values it holds.</summary>
-    public static TdsType ForColumn(string pgType, string displayName, IEnumerable<object> values) => pgType switch
-    {
-        "int2" => new(IntN, 2),
-        "int4" => new(IntN, 4),
-        "int8" => new(IntN, 8),
-        "float4" => new(FltN, 4),
-        "float8" => new(FltN, 8),
-        "numeric" => new(DecimalN, 17, 38, NumericScale(displayName, values)),
-        "bool" => new(BitN, 1),
-        "date" => new(DateN),
-        "timestamp" or "timestamptz" => new(DateTime2N, Scale: 7),
-        "time" => new(TimeN, Scale: 7),
-        _ => new(NVarChar, values.Any(v => v is not DBNull && Text(v).Length > 4000) ? Plp : 8000),
-    };
-
-    static byte NumericScale(string displayName, IEnumerable<object> values)
-    {
-        var typmod = Regex.Match(displayName, @"\(\d+,\s*(\d+)\)");
-        int scale = typmod.Success
-            ? int.Parse(typmod.Groups[1].Value, CultureInfo.InvariantCulture)
-            : values.OfType<decimal>().Select(d => (int)d.Scale).DefaultIfEmpty(0).Max();
-        return (byte)Math.Min(scale, 28);
-    }
-
-    /// <summary>The type to answer an output parameter with: the declared one where this stub can write it.</summary>
-    public TdsType Writable() => Code switch
-    {
-        IntN or BitN or FltN or DateN or TimeN or DateTime2N => this,
-        DateTimeN => new(DateTimeN, 8),
-        DecimalN or NumericN => new(DecimalN, 17, Precision, Math.Min(Scale, (byte)28)),
-        NVarChar => this,
-        _ => new(NVarChar, Plp),
-    };
-
-    public void WriteInfo(TdsWriter w)
-    {
-        w.U8(Code);
-        switch (Code)
+        public void bytes(byte[] b)
         {
-            case IntN or BitN or FltN or DateTimeN: w.U8(MaxLen); break;
-            case DecimalN: w.U8(17); w.U8(Precision); w.U8(Scale); break;
-            case NVarChar: w.U16(MaxLen); w.Bytes(Collation); break;
-            case TimeN or DateTime2N: w.U8(Scale); break;
+            ms.Write(b, 0, b.Length);
         }
-    }
 
-    public void WriteValue(TdsWriter w, object value)
-    {
-        if (value is DBNull or null)
+        public void bVarChar(string s)
         {
-            if (Code != NVarChar) w.U8(0);
-            else if (MaxLen == Plp) w.Le(-1, 8);
-            else w.U16(0xFFFF);
-            return;
+            u8(s.Length);
+            bytes(Encoding.Unicode.GetBytes(s));
         }
-        switch (Code)
+
+        public void envChange(int type, string newValue, string oldValue)
         {
-            case IntN: w.U8(MaxLen); w.Le(Convert.ToInt64(value, CultureInfo.InvariantCulture), MaxLen); break;
-            case BitN: w.U8(1); w.U8(Convert.ToBoolean(value, CultureInfo.InvariantCulture) ? 1 : 0); break;
-            case FltN:
-                w.U8(MaxLen);
-                if (MaxLen == 4) w.Le(BitConverter.SingleToInt32Bits(Convert.ToSingle(value, CultureInfo.InvariantCulture)), 4);
-                else w.Le(BitConverter.DoubleToInt64Bits(Convert.ToDouble(value, CultureInfo.InvariantCulture)), 8);
-                break;
-            case DecimalN:
-            {
-                decimal d = Math.Round(Convert.ToDecimal(value, CultureInfo.InvariantCulture), Scale, MidpointRounding.AwayFromZero);
-                int[] bits = decimal.GetBits(d);
-                var magnitude = new BigInteger((uint)bits[0]) | new BigInteger((uint)bits[1]) << 32 | new BigInteger((uint)bits[2]) << 64;
-                magnitude *= BigInteger.Pow(10, Scale - (bits[3] >> 16 & 0xFF));
-                var bytes = new byte[16];
-                magnitude.TryWriteBytes(bytes, out _, isUnsigned: true);
-                w.U8(17);
-                w.U8(d < 0 ? 0 : 1);
-                w.Bytes(bytes);
-                break;
-            }
-            case DateTimeN:
-            {
-                var t = ToDateTime(value);
-                long ticks300 = (t.TimeOfDay.Ticks * 3 + 50000) / 100000;
-                int days = (t.Date - Epoch1900).Days;
-                if (ticks300 == 300L * 86400) (days, ticks300) = (days + 1, 0);
-                w.U8(8);
-                w.Le(days, 4);
-                w.Le(ticks300, 4);
-                break;
-            }
-            case DateN: w.U8(3); w.Le(DateOnly.FromDateTime(ToDateTime(value)).DayNumber, 3); break;
-            case TimeN: w.U8(TimeLength); w.Le(ToTime(value).Ticks / TimeFactor, TimeLength); break;
-            case DateTime2N:
-            {
-                var t = ToDateTime(value);
-                w.U8(TimeLength + 3);
-                w.Le(t.TimeOfDay.Ticks / TimeFactor, TimeLength);
-                w.Le(DateOnly.FromDateTime(t).DayNumber, 3);
-                break;
-            }
-            default: // NVarChar
-            {
-                string s = Text(value);
-                if (MaxLen != Plp && s.Length > MaxLen / 2) s = s[..(MaxLen / 2)];
-                var bytes = Encoding.Unicode.GetBytes(s);
-                if (MaxLen == Plp)
-                {
-                    w.Le(bytes.Length, 8);
-                    if (bytes.Length > 0) { w.Le(bytes.Length, 4); w.Bytes(bytes); }
-                    w.Le(0, 4);
-                }
-                else
-                {
-                    w.U16(bytes.Length);
-                    w.Bytes(bytes);
-                }
-                break;
-            }
+            u8(Tok.EnvChange);
+            u16(3 + newValue.Length * 2 + oldValue.Length * 2);
+            u8(type);
+            bVarChar(newValue);
+            bVarChar(oldValue);
         }
-    }
 
-    static string Text(object value) => value switch
-    {
-        string s => s,
-        DateTime d => d.ToString("yyyy-MM-dd HH:mm:ss.FFFFFFF", CultureInfo.InvariantCulture),
-        _ => Convert.ToString(value, CultureInfo.InvariantCulture) ?? "",
-    };
-
-    static DateTime ToDateTime(object value) => value switch
-    {
-        DateTime { Kind: DateTimeKind.Utc } d => d.ToLocalTime(),
-        DateTime d => d,
-        DateOnly d => d.ToDateTime(TimeOnly.MinValue),
-        DateTimeOffset d => d.LocalDateTime,
-        _ => Convert.ToDateTime(value, CultureInfo.InvariantCulture),
-    };
-
-    static TimeSpan ToTime(object value) => value switch
-    {
-        TimeSpan t => t,
-        TimeOnly t => t.ToTimeSpan(),
-        DateTime d => d.TimeOfDay,
-        _ => TimeSpan.Parse(Text(value), CultureInfo.InvariantCulture),
-    };
-}
-
-/// <summary>Reads little-endian TDS values from one request message.</summary>
-sealed class TdsReader(byte[] buffer)
-{
-    int pos;
-
-    public int Remaining => buffer.Length - pos;
-    public byte Peek => buffer[pos];
-
-    public byte U8() => buffer[pos++];
-    public int U16() => (int)Le(2);
-    public uint U32() => (uint)Le(4);
-    public void Skip(int n) => pos += n;
-
-    public long Le(int n)
-    {
-        if (n > Remaining) throw new InvalidDataException("TDS message ends early");
-        long v = 0;
-        for (int i = 0; i < n; i++) v |= (long)buffer[pos++] << (8 * i);
-        return v;
-    }
-
-    public byte[] Bytes(int n)
-    {
-        if (n > Remaining) throw new InvalidDataException("TDS message ends early");
-        var b = buffer.AsSpan(pos, n).ToArray();
-        pos += n;
-        return b;
-    }
-
-    public string Chars(int n) => Encoding.Unicode.GetString(Bytes(n * 2));
-
-    public void SkipAllHeaders() => Skip((int)U32() - 4);
-
-    /// <summary>A PLP value: total length (or null/unknown marker), then chunks up to an empty one.</summary>
-    public byte[]? Plp()
-    {
-        if (Le(8) == -1) return null;
-        var data = new MemoryStream();
-        for (int n; (n = (int)U32()) != 0;) data.Write(Bytes(n));
-        return data.ToArray();
-    }
-}
-
-/// <summary>Builds one reply message out of TDS tokens.</summary>
-sealed class TdsWriter
-{
-    readonly MemoryStream ms = new();
-
-    public byte[] ToArray() => ms.ToArray();
-
-    public void U8(int v) => ms.WriteByte((byte)v);
-    public void U16(int v) => Le(v, 2);
-    public void U16BE(int v) { U8(v >> 8); U8(v); }
-    public void Bytes(ReadOnlySpan<byte> b) => ms.Write(b);
-
-    public void Le(long v, int n)
-    {
-        for (int i = 0; i < n; i++) U8((int)(v >> (8 * i)));
-    }
-
-    public void BVarChar(string s)
-    {
-        if (s.Length > 255) s = s[..255];
-        U8(s.Length);
-        Bytes(Encoding.Unicode.GetBytes(s));
-    }
-
-    public void EnvChange(byte type, string newValue, string oldValue)
-    {
-        U8(Tok.EnvChange);
-        U16(1 + 1 + newValue.Length * 2 + 1 + oldValue.Length * 2);
-        U8(type);
-        BVarChar(newValue);
-        BVarChar(oldValue);
-    }
-
-    public void Done(byte token, int status, long rowCount, int command = 0)
-    {
-        U8(token);
-        U16(status);
-        U16(command);
-        Le(rowCount, 8);
-    }
-
-    public void Error(string message, string proc)
-    {
-        const string server = "TdsStub";
-        if (message.Length > 4000) message = message[..4000];
-        if (proc.Length > 128) proc = proc[..128];
-        U8(Tok.Error);
-        U16(4 + 1 + 1 + 2 + message.Length * 2 + 1 + server.Length * 2 + 1 + proc.Length * 2 + 4);
-        Le(50000, 4);
-        U8(1);  // state
-        U8(16); // class
-        U16(message.Length);
-        Bytes(Encoding.Unicode.GetBytes(message));
-        BVarChar(server);
-        BVarChar(proc);
-        Le(1, 4); // line
-    }
-
-    public void ReturnStatus(int status)
-    {
-        U8(Tok.ReturnStatus);
-        Le(status, 4);
-    }
-
-    public void ReturnValue(int ordinal, string name, TdsType type, object value)
-    {
-        U8(Tok.ReturnValue);
-        U16(ordinal);
-        BVarChar(name);
-        U8(0x01); // output parameter
-        Le(0, 4); // user type
-        U16(0);   // flags
-        type.WriteInfo(this);
-        type.WriteValue(this, value);
-    }
-
-    public void ResultSet(ResultSet set, byte doneToken)
-    {
-        U8(Tok.ColMetadata);
-        U16(set.Names.Length);
-        for (int i = 0; i < set.Names.Length; i++)
+        public void done(byte token, int status, int rowCount, int command)
         {
-            Le(0, 4); // user type
-            U16(0x01); // flags: nullable
-            set.Types[i].WriteInfo(this);
-            BVarChar(set.Names[i]);
+            u8(token);
+            u16(status);
+            u16(command);
+            le(rowCount, 8);
         }
-        foreach (var row in set.Rows)
+
+        public void error(string message, string proc)
         {
-            U8(Tok.Row);
-            for (int i = 0; i < row.Length; i++) set.Types[i].WriteValue(this, row[i]);
+            u8(Tok.Error);
+            u16(4 + 1 + 1 + 2 + message.Length * 2 + 1 + "TdsStub".Length * 2 + 1 + proc.Length * 2 + 4);
+            le(50000, 4);
+            u8(1);  // state
+            u8(16); // class
+            u16(message.Length);
+            bytes(Encoding.Unicode.GetBytes(message));
+            bVarChar("TdsStub");
+            bVarChar(proc);
+            le(1, 4); // line
         }
-        const int select = 0xC1;
-        Done(doneToken, DoneStatus.More | DoneStatus.Count, set.Rows.Count, select);
+
+        public void returnStatus()
+        {
+            u8(Tok.ReturnStatus);
+            le(0, 4);
+        }
     }
 }
