@@ -31,7 +31,10 @@ namespace Torlato.nTools
         {
             DataSet ds = new DataSet();
             attach(cmd);
-            using (SqlDataAdapter da = new SqlDataAdapter(cmd)) da.Fill(ds);
+            using (SqlDataAdapter da = new SqlDataAdapter(cmd))
+            {
+                da.Fill(ds);
+            }
             return ds.Tables.Count > 0 ? ds.Tables[0] : new DataTable();
         }
 
@@ -47,7 +50,10 @@ namespace Torlato.nTools
         public void addDTtoDSWithCmd(ref DataSet ds, ref SqlCommand cmd, string tableName)
         {
             attach(cmd);
-            using (SqlDataAdapter da = new SqlDataAdapter(cmd)) da.Fill(ds, tableName);
+            using (SqlDataAdapter da = new SqlDataAdapter(cmd))
+            {
+                da.Fill(ds, tableName);
+            }
         }
 
         public void Dispose()

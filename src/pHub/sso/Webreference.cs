@@ -2,33 +2,28 @@
 
 namespace pHub.sso {
     
-    /// <summary>
-    /// Client of the sign-on web service at the address that Settings.pHub_sso_SSOAuthen gives.
-    /// </summary>
+    /// <remarks/>
     [System.Web.Services.WebServiceBindingAttribute(Name="SSOAuthenSoap", Namespace="http://tempuri.org/")]
     public partial class SSOAuthen : System.Web.Services.Protocols.SoapHttpClientProtocol {
         
+        /// <remarks/>
         public SSOAuthen() {
             this.Url = global::pHub.Properties.Settings.Default.pHub_sso_SSOAuthen;
         }
         
-        /// <summary>
-        /// The page where a user signs on; it sends the user back to the address in its "back" query
-        /// value, with a "ticket" value that getAuthentication reads.
-        /// </summary>
+        /// <remarks/>
         [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://tempuri.org/getSSOLoginPage")]
         public string getSSOLoginPage() {
             return ((string)(this.Invoke("getSSOLoginPage", new object[0])[0]));
         }
         
+        /// <remarks/>
         [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://tempuri.org/getSSOLogoutPage")]
         public string getSSOLogoutPage() {
             return ((string)(this.Invoke("getSSOLogoutPage", new object[0])[0]));
         }
         
-        /// <summary>
-        /// The user id that signed on with the ticket, or "" for a ticket the service does not hold.
-        /// </summary>
+        /// <remarks/>
         [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://tempuri.org/getAuthentication")]
         public string getAuthentication(string ticket) {
             return ((string)(this.Invoke("getAuthentication", new object[] {ticket})[0]));
