@@ -186,8 +186,9 @@ namespace TdsStub
             }
             catch (Exception ex)
             {
-                Console.Error.WriteLine("tds: batch: " + errorText(ex));
-                w.error(errorText(ex), "");
+                string message = errorText(ex);
+                Console.Error.WriteLine("tds: batch: " + message);
+                w.error(message, "");
                 w.done(Tok.Done, DoneStatus.Error, 0, 0);
             }
         }
@@ -245,8 +246,9 @@ namespace TdsStub
             }
             catch (Exception ex)
             {
-                Console.Error.WriteLine("tds: " + proc + ": " + errorText(ex));
-                w.error(errorText(ex), proc);
+                string message = errorText(ex);
+                Console.Error.WriteLine("tds: " + proc + ": " + message);
+                w.error(message, proc);
                 w.done(Tok.DoneProc, DoneStatus.Error, 0, 0);
             }
         }
