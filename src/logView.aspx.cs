@@ -11,7 +11,7 @@ public partial class logView : System.Web.UI.Page
         {
             nUser usr = (nUser)Session["usr"];
 
-            if (!usr.isAdmin) Response.Redirect("default.aspx");
+            if (usr == null || !usr.isAdmin) Response.Redirect("default.aspx");
 
             this.startDateTextBox.Text = System.DateTime.Now.AddDays(-14).ToShortDateString();
             this.endDateTextBox.Text = System.DateTime.Now.ToShortDateString();
@@ -23,8 +23,14 @@ public partial class logView : System.Web.UI.Page
     {
         nLog log1 = new nLog();
 
-        log1.startDate=Convert.ToDateTime(startDateTextBox.Text);
-        log1.endDate = Convert.ToDateTime(endDateTextBox.Text);
+        DateTime startDate, endDate;
+        if (!DateTime.TryParse(startDateTextBox.Text, out startDate) || !DateTime.TryParse(endDateTextBox.Text, out endDate))
+        {
+            message.Text = "Invalid date.";
+            return;
+        }
+        log1.startDate = startDate;
+        log1.endDate = endDate;
 
         DataSet dset = log1.getDSLog();
 

@@ -72,6 +72,12 @@ public class PageTests
 
         b.Click("SearchLog", "startDateTextBox", "1/1/2001", "endDateTextBox", "1/1/2001");
         Assert.Contains("No record found.", b.Html);
+        b.Click("SearchLog", "startDateTextBox", "1/1/2001", "endDateTextBox", "");
+        Assert.Contains("Invalid date.", b.Html);
+
+        // A sign-in ticket whose session has ended goes to the start page too.
+        b.DropSession();
+        Assert.Equal("302 /default.aspx", b.Redirect("logView.aspx"));
     }
 
     [Fact]

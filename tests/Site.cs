@@ -34,6 +34,13 @@ public class Browser
 
     public string Get(string path) { return Send(Root + path, null); }
 
+    /// <summary>Forgets the session cookie, as a browser does when the session has ended; the sign-in ticket stays.</summary>
+    public void DropSession()
+    {
+        foreach (Cookie c in jar.GetCookies(new Uri(Root)))
+            if (c.Name == "ASP.NET_SessionId") c.Expired = true;
+    }
+
     /// <summary>The status and Location of a request whose redirect is not followed.</summary>
     public string Redirect(string path)
     {
