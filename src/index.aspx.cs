@@ -156,8 +156,9 @@ public partial class index : System.Web.UI.Page
 		if (!(dt.Rows.Count > 0)) 
 		{
 			Download.Visible = false;
+			// A failed query keeps its error text.
+			if (!message.Visible) message.Text = "No record found "+timeline;
 			message.Visible = true;
-			message.Text = "No record found "+timeline;
 		}
         Label1.Text = "Hub Inventory Report By " + no_type.SelectedItem.Text + " " + TLdesc + timeline;
 		GridView1.DataSource = dt;
@@ -196,12 +197,13 @@ public partial class index : System.Web.UI.Page
                     end = end * 100 + Convert.ToInt32(endQP.Text);
                     break;
                 case "D":
-                    // The date must match M/d/yyyy exactly, otherwise ParseExact throws. A blank
-                    // box keeps the year value read above, and a valid date becomes yyyyMMdd, so
-                    // 3/15/2016 becomes 20160315.
-                    if (startDate.Text.Trim() != "") start = Convert.ToInt32(DateTime.ParseExact(startDate.Text.Trim(), "M/d/yyyy", null).ToString("yyyyMMdd"));
-                    if (endDate.Text.Trim() != "") end = Convert.ToInt32(DateTime.ParseExact(endDate.Text.Trim(), "M/d/yyyy", null).ToString("yyyyMMdd"));
-                    TLdesc = " (Daily)";
+                    // The date is read in the server's culture, as the default range is written. A
+                    // blank or unreadable box keeps the year value read above, and a date becomes
+                    // yyyyMMdd, so 3/15/2016 becomes 20160315.
+                    DateTime d;
+                    if (DateTime.TryParse(startDate.Text.Trim(), out d)) start = Convert.ToInt32(d.ToString("yyyyMMdd"));
+                    if (DateTime.TryParse(endDate.Text.Trim(), out d)) end = Convert.ToInt32(d.ToString("yyyyMMdd"));
+                    TLdesc = "(Date) ";
                     break;
                 case "DP":
                     // Daily-by-period reports cover a single period, so end is forced to equal
@@ -321,7 +323,7 @@ public partial class index : System.Web.UI.Page
                 lPDate = Convert.ToInt32(lastDateSP.Value);
                 Amt = Convert.ToInt32(amtSP.Value);
                 if (K_UON.Checked)
-                    Amt = Amt / 1000;
+                    Amt = (int)Math.Round(Amt / 1000.0);
                 cmd.Dispose();
 			}
 			catch(Exception ex)

@@ -157,12 +157,14 @@ public partial class indexIn : System.Web.UI.Page
         string t = "from " + nRPT.headerName(start.ToString(), TL) + " to " + nRPT.headerName(end.ToString(), TL);
         if (TL == "DP") t = "in " + nRPT.headerName(start.ToString(), TL);
 
-        // With no rows, the download button is hidden and the range searched is reported instead.
+        // With no rows, the download button is hidden and the range searched is reported instead,
+        // unless the query failed.
         if (!(dt.Rows.Count>0))
         {
             Download.Visible = false;
+            // A failed query keeps its error text.
+            if (!message.Visible) message.Text = "No record found " + t;
             message.Visible = true;
-            message.Text = "No record found " + t;
         }
 
         Label1.Text = "Hub In Report " + TLdesc + t;
@@ -224,10 +226,12 @@ public partial class indexIn : System.Web.UI.Page
             switch (TL)
             {
                 case "D":
-                    // The text must be in M/d/yyyy form. It becomes a yyyyMMdd integer, for
-                    // example 3/5/2024 becomes 20240305. A blank box keeps the year value.
-                    if (startDate.Text.Trim() != "") start = Convert.ToInt32(DateTime.ParseExact(startDate.Text.Trim(), "M/d/yyyy", null).ToString("yyyyMMdd"));
-                    if (endDate.Text.Trim() != "") end = Convert.ToInt32(DateTime.ParseExact(endDate.Text.Trim(), "M/d/yyyy", null).ToString("yyyyMMdd"));
+                    // The text is read in the server's culture, as the default range is written. It
+                    // becomes a yyyyMMdd integer, for example 3/5/2024 becomes 20240305. A blank or
+                    // unreadable box keeps the year value.
+                    DateTime d;
+                    if (DateTime.TryParse(startDate.Text.Trim(), out d)) start = Convert.ToInt32(d.ToString("yyyyMMdd"));
+                    if (DateTime.TryParse(endDate.Text.Trim(), out d)) end = Convert.ToInt32(d.ToString("yyyyMMdd"));
                     break;
                 case "DP":
                     // Year times 100 plus the period, for example 2024 and 3 give 202403. End
@@ -294,8 +298,7 @@ public partial class indexIn : System.Web.UI.Page
             catch (Exception ex)
             {
                 message.Visible = true;
-                // A failure is shown in the message label and an empty table is returned, so the
-                // page reports no records.
+                // A failure is shown in the message label and an empty table is returned.
                 message.Text = ex.ToString();
             }
         }

@@ -130,12 +130,12 @@ public partial class indexOut : System.Web.UI.Page
         DataTable dt = getResult();
         string byname = "from " + nRPT.headerName(start.ToString(), TL) + " to " + nRPT.headerName(end.ToString(), TL);
         if (TL == "DP") byname = "in " + nRPT.headerName(start.ToString(), TL);
-        // This replaces any error text set during getResult with the no-record message.
+        // With no rows, the no-record message is shown, unless getResult set an error text.
         if (dt.Rows.Count <= 0)
         {
             Download.Visible = false;
+            if (!message.Visible) message.Text = "No record found " + byname;
             message.Visible = true;
-            message.Text = "No record found " + byname;
         }
 
         Label1.Text = "Hub Out Report " + TLdesc + byname;
@@ -174,10 +174,11 @@ public partial class indexOut : System.Web.UI.Page
                     end = start;
                     break;
                 case "D":
-                    if (startDate.Text.Trim() != "")
-                        start = System.Convert.ToInt32(DateTime.ParseExact(startDate.Text.Trim(), "M/d/yyyy", null).ToString("yyyyMMdd"));
-                    if (endDate.Text.Trim() != "")
-                        end = System.Convert.ToInt32(DateTime.ParseExact(endDate.Text.Trim(), "M/d/yyyy", null).ToString("yyyyMMdd"));
+                    DateTime d;
+                    if (DateTime.TryParse(startDate.Text.Trim(), out d))
+                        start = System.Convert.ToInt32(d.ToString("yyyyMMdd"));
+                    if (DateTime.TryParse(endDate.Text.Trim(), out d))
+                        end = System.Convert.ToInt32(d.ToString("yyyyMMdd"));
                     break;
                 case "Q":
                 case "M":
@@ -194,6 +195,8 @@ public partial class indexOut : System.Web.UI.Page
     private DataTable getResult()
     {
         DataTable da = getDBdata();
+        // A failed query has no columns to lay out; its error is in the message.
+        if (da.Columns.Count == 0) return da;
         return nRPT.getGridViewTable(da, TL);
     }
 

@@ -179,8 +179,9 @@ public partial class index_cem : System.Web.UI.Page
         if (dt.Rows.Count <= 0)
         {
             Download.Visible = false;
+            // A failed query keeps its error text.
+            if (!message.Visible) message.Text = "No record found " + tstr;
             message.Visible = true;
-            message.Text = "No record found " + tstr;
         }
 
         Label1.Text = "Hub Inventory/CEM Report By " + no_type.SelectedItem.Text + " " + TLdesc + tstr;
@@ -236,11 +237,12 @@ public partial class index_cem : System.Web.UI.Page
             switch (TL)
             {
                 case "D":  //Date
-                    // Dates must be typed as M/d/yyyy or ParseExact throws; a blank box leaves the
-                    // FY value in place of the date.
-                    if (startDate.Text.Trim() != "") start = System.Convert.ToInt32(DateTime.ParseExact(startDate.Text.Trim(), "M/d/yyyy", null).ToString("yyyyMMdd"));
-                    if (endDate.Text.Trim() != "") end = System.Convert.ToInt32(DateTime.ParseExact(endDate.Text.Trim(), "M/d/yyyy", null).ToString("yyyyMMdd"));
-                    TLdesc = " (Daily)";
+                    // Dates are read in the server's culture, as the default range is written; a
+                    // blank or unreadable box leaves the FY value in place of the date.
+                    DateTime d;
+                    if (DateTime.TryParse(startDate.Text.Trim(), out d)) start = System.Convert.ToInt32(d.ToString("yyyyMMdd"));
+                    if (DateTime.TryParse(endDate.Text.Trim(), out d)) end = System.Convert.ToInt32(d.ToString("yyyyMMdd"));
+                    TLdesc = "(Date) ";
                     break;
                 case "DP":  //P->DP
                     // DP takes one year and period only; start becomes yyyy*100+period, e.g. 2011
@@ -359,9 +361,8 @@ public partial class index_cem : System.Web.UI.Page
                 rs.execSqlWithCmd(ref cmd);
                 lastDate = System.Convert.ToInt32(dt_dt.Value);
                 lastDateAmt = System.Convert.ToInt32(sp_amt.Value);
-                // Integer division here truncates rather than rounds, e.g. 1999 becomes 1, unlike
-                // the rounding used for the grid.
-                if(K_UON.Checked) lastDateAmt = lastDateAmt /1000;
+                // Rounded to whole thousands as the grid is, e.g. 1999 becomes 2.
+                if(K_UON.Checked) lastDateAmt = (int)Math.Round(lastDateAmt / 1000.0, 0);
                 cmd.Dispose();
             }
             catch (Exception ex)

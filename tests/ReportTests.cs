@@ -75,10 +75,13 @@ public class ReportTests
         Assert.Contains("'date':'20150420','amt':13000", b.Html);
 
         b.PostBack("D", "timeline", "D");
-        b.Click("Query", "startDate", "4/19/2015", "endDate", "4/21/2015");
+        b.Click("Query", "startDate", "2015-04-19", "endDate", "4/21/2015");
         Assert.Equal(new[] { "0", "12600", "0" }, b.Row("RPT-A"));
 
-        // A date the database can't read comes back as a SqlException shown on the page.
+        // A date the database can't read comes back as a SqlException shown on the page, whether
+        // the report or the last posting day fails.
+        b.Click("Query", "startDate", "4/19/2015", "endDate", "1/1/0001");
+        Assert.Contains("System.Data.SqlClient.SqlException", b.Html);
         b.Click("Query", "startDate", "1/1/0001", "endDate", "4/21/2015");
         Assert.Contains("System.Data.SqlClient.SqlException", b.Html);
     }
@@ -110,6 +113,11 @@ public class ReportTests
         Assert.Equal(new[] { "150", "70" }, b.Row("RPT-A"));
         b.PostBack("isPlant", "view", "isPlant");
         Assert.Equal(new[] { "30", "0" }, b.Row("P02"));
+
+        b.PostBack("calender_panel", "caltype", "calender_panel");
+        b.PostBack("D", "timeline", "D");
+        b.Click("Query", "startDate", "4/25/2016", "endDate", "1/1/0001");
+        Assert.Contains("System.Data.SqlClient.SqlException", b.Html);
     }
 
     [Fact]
@@ -143,6 +151,11 @@ public class ReportTests
         Assert.Equal("100", b.Row("C1-RPT-B")[19]);
         b.PostBack("isCEMLOC", "view", "isCEMLOC");
         Assert.Equal("300", b.Row("L2")[19]);
+        b.PostBack("D", "timeline", "D");
+        b.Click("Query", "startDate", "2018-04-20", "endDate", "4/20/2018");
+        Assert.Equal(new[] { "300" }, b.Row("L2"));
+        b.Click("Query", "startDate", "4/20/2018", "endDate", "1/1/0001");
+        Assert.Contains("System.Data.SqlClient.SqlException", b.Html);
 
         string parts = b.Service("getAmountDetail", "{\"oem\":\"RPT-A\",\"datename\":\"4/20/2018\",\"isQty\":false,\"isOEM\":1}");
         Assert.Contains("<tr><td>X1</td><td align='right'>700</td></tr><tr><td>X2</td><td align='right'>300</td></tr>", parts);
