@@ -277,6 +277,7 @@ public class aging : System.Web.Services.WebService
 
            
         }
+        sb.Append("</table>");
 
         return sb.ToString();
     }
@@ -427,6 +428,7 @@ public class aging : System.Web.Services.WebService
 
 
         }
+        sb.Append("</table>");
 
         return sb.ToString();
     }
@@ -480,6 +482,7 @@ public class aging : System.Web.Services.WebService
 
 
         }
+        sb.Append("</table>");
 
         return sb.ToString();
     }
@@ -538,6 +541,7 @@ public class aging : System.Web.Services.WebService
 
 
         }
+        sb.Append("</table>");
 
         return sb.ToString();
     }
