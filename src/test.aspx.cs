@@ -119,7 +119,7 @@ public partial class test : System.Web.UI.Page
     {
         DataTable dataBounderyDt = getData();
         DataTable dt = nRPT.getGridViewTable(dataBounderyDt,"DP");
-        GridView1.DataSource = dataBounderyDt;
+        GridView1.DataSource = dt;
         GridView1.DataBind();
     }
     #endregion

@@ -31,7 +31,8 @@ public class PageTests
         Assert.DoesNotContain("DASH-C", b.Html);
 
         b.Get("test.aspx");
-        Assert.Contains("<td>DASH-A</td><td>" + DateTime.Today.ToString("yyyyMMdd") + "</td><td>6000000</td>", b.Html);
+        Assert.Contains("<th scope=\"col\">" + DateTime.Today.ToString("d MMM,yyyy") + "</th>", b.Html);
+        Assert.Equal("6000000", b.Row("DASH-A")[DateTime.Today.Day - 1]);
     }
 
     [Fact]
