@@ -27,6 +27,8 @@ public partial class InventorySummary : System.Web.UI.Page
         DateTime date = Convert.ToDateTime(summaryDate.Text);
         
         DataTable dt = getDT(Convert.ToInt32(date.AddDays(-1).ToString("yyyyMMdd")));
+        // A failed query leaves its error in the message and nothing to download.
+        if (dt.Columns.Count == 0) return;
 
         dt.TableName = "Hub Summary on " + date.ToString("ddMMMyyyy");
 

@@ -139,10 +139,10 @@ public class Xcel {
         foreach (DataRow dr in dt.Rows) {
             XmlElement row = __node(table, "Row");
             foreach (DataColumn dc in dt.Columns) {
-                // Only Double and Int32 columns become numbers. Decimal, Int64, dates and all
-                // other types are written as text.
-                if (dc.DataType == Type.GetType("System.Double") || dc.DataType == Type.GetType("System.Int32")) {
-                    __makeNsSpreadsheetNode(__makeNsSpreadsheetNode(row, "Cell", "StyleID:s114"), "Data", "Type:Number").InnerText = dr[dc].ToString();
+                // Only Double and Int32 columns become numbers, written with a culture-free
+                // decimal point. Nulls, Decimal, Int64, dates and all other types are written as text.
+                if ((dc.DataType == Type.GetType("System.Double") || dc.DataType == Type.GetType("System.Int32")) && dr[dc] != DBNull.Value) {
+                    __makeNsSpreadsheetNode(__makeNsSpreadsheetNode(row, "Cell", "StyleID:s114"), "Data", "Type:Number").InnerText = Convert.ToString(dr[dc], System.Globalization.CultureInfo.InvariantCulture);
                 }
                 else {
                     __makeNsSpreadsheetNode(__makeNsSpreadsheetNode(row, "Cell", "StyleID:s66"), "Data", "Type:String").InnerText = dr[dc].ToString();
