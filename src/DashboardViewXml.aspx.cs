@@ -176,6 +176,7 @@ public partial class DashboardViewXml : System.Web.UI.Page
             }
             catch (Exception)
             {
+                throw;
             }
         }
         return period;

@@ -38,8 +38,9 @@ public partial class test2 : System.Web.UI.Page
             }
             finally
             {
-                // The message is disposed whether or not sending succeeded.
+                // The message and the client are disposed whether or not sending succeeded.
                 msg.Dispose();
+                SMail.Dispose();
             }
      
         }
