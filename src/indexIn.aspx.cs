@@ -162,7 +162,6 @@ public partial class indexIn : System.Web.UI.Page
         if (!(dt.Rows.Count>0))
         {
             Download.Visible = false;
-            // A failed query keeps its error text.
             if (!message.Visible) message.Text = "No record found " + t;
             message.Visible = true;
         }
