@@ -27,13 +27,13 @@ public class Xcel {
         set { _ds = value; }
     }
 
-    private ArrayList aly = new ArrayList();
+    private ArrayList headerCells = new ArrayList();
     /// <summary>
     /// Header cells are only used by a later Run. They are shared by every sheet, so each sheet
     /// repeats the same custom header.
     /// </summary>
-    public void makeCell (int lineNum, int CellNum, int colsan, int rowspan, string title) {
-        aly.Add( new rcd (lineNum, CellNum, colsan, rowspan, title) );
+    public void makeCell (int lineNum, int cellNum, int colspan, int rowspan, string title) {
+        headerCells.Add( new rcd (lineNum, cellNum, colspan, rowspan, title) );
     }
 
     //--------------------------------------------
@@ -107,13 +107,13 @@ public class Xcel {
         __makeNsSpreadsheetNode(r, "Data", "Type:String").InnerText = dt.TableName;
 
         // 만약에 ArrayList에 아이템이 있으면
-        if (aly.Count > 0) {
+        if (headerCells.Count > 0) {
             XmlElement row = __node(table, "Row");
             // The first header row already exists and counts as row 1.
             int lnum = 1;
 
-            for (int i = 0; i < aly.Count; i++) {
-                rcd re = (rcd)aly[i];
+            for (int i = 0; i < headerCells.Count; i++) {
+                rcd re = (rcd)headerCells[i];
 
                 // A new row starts whenever rowNum changes. Entries must therefore be grouped by
                 // row, because going back to an earlier number adds another row.
@@ -263,14 +263,14 @@ public class Xcel {
     }
     /// <summary>
     /// values is "Name:Value,Name:Value". Names and values must not contain ',' or ':'. An empty
-    /// string adds no attributes, and an item without ':' makes tm[1] throw.
+    /// string adds no attributes, and an item without ':' makes nameValue[1] throw.
     /// </summary>
     private XmlElement __makeNsSpreadsheetNode(XmlElement parent, string nodeName, string values) {
         XmlElement retVal = _dom.CreateElement(nodeName);
         if (values != "") {
-            foreach (string txc in values.Split(',')) {
-                string[] tm = txc.Split(':');
-                retVal.SetAttribute(tm[0], nsSpreadsheet, tm[1]);
+            foreach (string pair in values.Split(',')) {
+                string[] nameValue = pair.Split(':');
+                retVal.SetAttribute(nameValue[0], nsSpreadsheet, nameValue[1]);
             }
         }
         parent.AppendChild(retVal);
