@@ -51,11 +51,11 @@ public partial class DashboardViewXml : System.Web.UI.Page
         root.SetAttribute("labelDisplay", "WRAP");
     }
 
-    private void loading(DataTable datatable)
+    private void loading(DataTable dt)
     {
         int target = 5000000;
 
-        DataTable dataTable = nRPT.getGridViewTable(datatable, "DP");
+        DataTable dataTable = nRPT.getGridViewTable(dt, "DP");
 
         //Create chart doc
         XmlDocument doc = new XmlDocument();
@@ -143,10 +143,10 @@ public partial class DashboardViewXml : System.Web.UI.Page
             dataset.SetAttribute("seriesName", datarow[0].ToString().Trim().Replace("&","%26"));
             root.AppendChild(dataset);
 
-            for (int row = 1; row < dataTable.Columns.Count; row++)
+            for (int col = 1; col < dataTable.Columns.Count; col++)
             {
                 XmlElement set = doc.CreateElement("set");
-                set.SetAttribute("value", datarow[row].ToString());
+                set.SetAttribute("value", datarow[col].ToString());
                 dataset.AppendChild(set);
             }
 

@@ -88,13 +88,13 @@ public partial class indexOut : System.Web.UI.Page
         // 1.
         if (period > 190000 && period < 209900)
         {
-            string mon = period.ToString();
-            int month = System.Convert.ToInt16(mon.Substring(4, 2));
+            string periodText = period.ToString();
+            int month = System.Convert.ToInt16(periodText.Substring(4, 2));
             startQP.SelectedIndex = month - 1;
-            mon = mon.Substring(0, 4);
+            periodText = periodText.Substring(0, 4);
             for (int i = 0; i < startFY.Items.Count; i++)
             {
-                if (startFY.Items[i].Value == mon)
+                if (startFY.Items[i].Value == periodText)
                 {
                     startFY.SelectedIndex = i;
                     break;
@@ -291,9 +291,9 @@ public partial class indexOut : System.Web.UI.Page
             if (TL == "DP") byname = "in " + nRPT.headerName(start.ToString(), TL);
             // The file name is built from the period description, with spaces replaced by
             // underscores.
-            string tldesc = "hub_out_reposrt_from_" + byname.Replace(" ", "_") + ".xls";
+            string fileName = "hub_out_reposrt_from_" + byname.Replace(" ", "_") + ".xls";
             string titleName = "Hub Out Report " + byname;
-            string attachment = "attachment;filename=\"" + tldesc + "\"";
+            string attachment = "attachment;filename=\"" + fileName + "\"";
             Response.Clear();
             Response.Charset = "";
             Response.Buffer = true;

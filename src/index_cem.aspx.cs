@@ -355,11 +355,11 @@ public partial class index_cem : System.Web.UI.Page
                 cmd.Parameters.AddWithValue("@inputTime", start);
                 cmd.Parameters.AddWithValue("@byTimeLine", System.Convert.ToInt32(tlH[TL]));
                 // Both the date and the value come back as output parameters after execution.
-                SqlParameter dt_dt = cmd.Parameters.AddWithValue("@lastdate", 0);
-                dt_dt.Direction = ParameterDirection.Output;
+                SqlParameter lastDateSP = cmd.Parameters.AddWithValue("@lastdate", 0);
+                lastDateSP.Direction = ParameterDirection.Output;
                 sp_amt.Direction = ParameterDirection.Output;
                 rs.execSqlWithCmd(ref cmd);
-                lastDate = System.Convert.ToInt32(dt_dt.Value);
+                lastDate = System.Convert.ToInt32(lastDateSP.Value);
                 lastDateAmt = System.Convert.ToInt32(sp_amt.Value);
                 // Rounded to whole thousands as the grid is, e.g. 1999 becomes 2.
                 if(K_UON.Checked) lastDateAmt = (int)Math.Round(lastDateAmt / 1000.0, 0);
