@@ -139,8 +139,6 @@ public partial class InventorySummary : System.Web.UI.Page
         GridViewRow headerGridRow = new GridViewRow(1, -1, DataControlRowType.Header, DataControlRowState.Normal);
         TableHeaderCell headerCell;
 
-        int cellCount = firstRow.Cells.Count;
-        
         int i=0;
         for (; i < 3; i++)
         { 

@@ -101,11 +101,11 @@ public partial class index : System.Web.UI.Page
 	
 	private void setCurrentPeriod()
 	{
-		int curPeriod = (int) nRPT.getCurrentPeriod();
+		int curPeriod = nRPT.getCurrentPeriod();
 		// A value is accepted only when it reads as a six-digit yyyyMM period. Characters 4-5 give
 		// the month, which selects startQP by zero-based index, and the first four digits select
 		// the matching year item.
-		if ((curPeriod) > 190000 && (curPeriod) < 209900)
+		if (curPeriod > 190000 && curPeriod < 209900)
 		{
 			// The int has no commas, so the split leaves the whole number in sp[0].
 			String[] sp = curPeriod.ToString().Split(new Char[]{','});

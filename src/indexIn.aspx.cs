@@ -288,7 +288,7 @@ public partial class indexIn : System.Web.UI.Page
                 cmd.Parameters.AddWithValue("@start", start);
                 cmd.Parameters.AddWithValue("@end", end);
                 // True unless the plant view is checked.
-                cmd.Parameters.AddWithValue("@isOEM", (isPlant.Checked ? 0 : 1) ==1);
+                cmd.Parameters.AddWithValue("@isOEM", !isPlant.Checked);
 
 
                 dt = sdb.getDataTableWithCmd(ref cmd);

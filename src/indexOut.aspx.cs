@@ -222,8 +222,8 @@ public partial class indexOut : System.Web.UI.Page
                     cm.Parameters.AddWithValue("@start", start);
                     cm.Parameters.AddWithValue("@end", end);
                     // The OEM flag is true unless the plant option is checked.
-                    cm.Parameters.AddWithValue("@isOEM", isPlant.Checked ? false : true);
-                    cm.Parameters.AddWithValue("@Acl", AmountType.SelectedValue == "1" ? true : false);
+                    cm.Parameters.AddWithValue("@isOEM", !isPlant.Checked);
+                    cm.Parameters.AddWithValue("@Acl", AmountType.SelectedValue == "1");
                 }
                 else
                 {
@@ -231,7 +231,7 @@ public partial class indexOut : System.Web.UI.Page
                     cm.Parameters.AddWithValue("@timeline", System.Convert.ToInt32(h[TL]));
                     cm.Parameters.AddWithValue("@start", start);
                     cm.Parameters.AddWithValue("@end", end);
-                    cm.Parameters.AddWithValue("@isOEM", isPlant.Checked ? false : true);
+                    cm.Parameters.AddWithValue("@isOEM", !isPlant.Checked);
                 }
                 dt = db.getDataTableWithCmd(ref cm);
                 cm.Dispose();

@@ -88,7 +88,7 @@ public partial class logView : System.Web.UI.Page
         int day = Convert.ToInt16(iDate.Substring(6));
 
         DateTime dd = new DateTime(year, month, day);
-        ViewState["dt"] = (DateTime)dd;
+        ViewState["dt"] = dd;
         ViewState["uid"] = uid;
         loadData();
 

@@ -117,8 +117,7 @@ public partial class test : System.Web.UI.Page
 
     private void loadData4()
     {
-        DataTable dataBounderyDt = getData();
-        DataTable dt = nRPT.getGridViewTable(dataBounderyDt,"DP");
+        DataTable dt = nRPT.getGridViewTable(getData(),"DP");
         GridView1.DataSource = dt;
         GridView1.DataBind();
     }
