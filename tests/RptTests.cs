@@ -1,12 +1,11 @@
 using System.Data;
-using System.Linq;
 using Xunit;
 
 /// <summary>nRPT's rules: the report grid built from procedure rows, and the column titles.</summary>
 public class RptTests
 {
     [Fact]
-    public void GridHasAColumnPerPeriodAKeyRowPerSpellingAndATotalRow()
+    public void gridHasAColumnPerPeriodAKeyRowPerSpellingAndATotalRow()
     {
         DataTable dt = new DataTable();
         dt.Columns.Add("OEM");
@@ -19,7 +18,10 @@ public class RptTests
 
         DataTable grid = nRPT.getGridViewTable(dt, "P");
 
-        Assert.Equal(new[] { "OEM", "Apr(P1)", "May(P2)" }, grid.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
+        Assert.Equal(3, grid.Columns.Count);
+        Assert.Equal("OEM", grid.Columns[0].ColumnName);
+        Assert.Equal("Apr(P1)", grid.Columns[1].ColumnName);
+        Assert.Equal("May(P2)", grid.Columns[2].ColumnName);
         Assert.Equal(new object[] { "ACME", 0, 7 }, grid.Rows[0].ItemArray);
         Assert.Equal(new object[] { "BETA", 0, 3 }, grid.Rows[1].ItemArray);
         Assert.Equal(new object[] { "TOTAL", 0, 10 }, grid.Rows[2].ItemArray);
@@ -27,7 +29,7 @@ public class RptTests
     }
 
     [Fact]
-    public void TitlesAndHeadersByTimeline()
+    public void titlesAndHeadersByTimeline()
     {
         Assert.Equal("5 Mar,2007", nRPT.titleName("20070305", "D"));
         Assert.Equal("5 Mar,2007xx", nRPT.titleName("20070305xx", "DP"));

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using System.IO;
-using System.Linq;
 using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -23,43 +22,43 @@ public class Browser
     public string Url, Html, ContentType;
 
     /// <summary>Signs on at the sign-on stand-in as uid and comes back to index.aspx.</summary>
-    public static Browser SignIn(string uid)
+    public static Browser signIn(string uid)
     {
         Browser b = new Browser();
-        b.Get("index.aspx");
+        b.get("index.aspx");
         Assert.Contains("/ws/login.aspx", b.Url);
-        b.Send(b.Url, "uid=" + uid);
+        b.send(b.Url, "uid=" + uid);
         return b;
     }
 
-    public string Get(string path) { return Send(Root + path, null); }
+    public string get(string path) { return send(Root + path, null); }
 
     /// <summary>Forgets the session cookie, as a browser does when the session has ended; the sign-in ticket stays.</summary>
-    public void DropSession()
+    public void dropSession()
     {
         foreach (Cookie c in jar.GetCookies(new Uri(Root)))
             if (c.Name == "ASP.NET_SessionId") c.Expired = true;
     }
 
     /// <summary>The status and Location of a request whose redirect is not followed.</summary>
-    public string Redirect(string path)
+    public string redirect(string path)
     {
-        HttpWebRequest r = Request(Root + path);
+        HttpWebRequest r = request(Root + path);
         r.AllowAutoRedirect = false;
         using (HttpWebResponse res = (HttpWebResponse)r.GetResponse())
             return (int)res.StatusCode + " " + res.Headers["Location"];
     }
 
-    HttpWebRequest Request(string url)
+    HttpWebRequest request(string url)
     {
         HttpWebRequest r = (HttpWebRequest)WebRequest.Create(url);
         r.CookieContainer = jar;
         return r;
     }
 
-    public string Send(string url, string form)
+    public string send(string url, string form)
     {
-        HttpWebRequest r = Request(url);
+        HttpWebRequest r = request(url);
         if (form != null)
         {
             byte[] body = Encoding.UTF8.GetBytes(form);
@@ -69,7 +68,11 @@ public class Browser
         }
         HttpWebResponse res;
         try { res = (HttpWebResponse)r.GetResponse(); }
-        catch (WebException e) when (e.Response != null) { res = (HttpWebResponse)e.Response; }
+        catch (WebException e)
+        {
+            if (e.Response == null) throw;
+            res = (HttpWebResponse)e.Response;
+        }
         using (res)
         using (StreamReader sr = new StreamReader(res.GetResponseStream()))
         {
@@ -83,30 +86,33 @@ public class Browser
     /// Posts the page's form back as the browser would after the named control (an AutoPostBack
     /// control, or a button when button is true) and the changed fields; a null value drops a field.
     /// </summary>
-    public string PostBack(string control, params string[] changes) { return Post(control, false, changes); }
-    public string Click(string button, params string[] changes) { return Post(button, true, changes); }
+    public string postBack(string control, params string[] changes) { return post(control, false, changes); }
+    public string click(string button, params string[] changes) { return post(button, true, changes); }
 
-    string Post(string control, bool button, string[] changes)
+    string post(string control, bool button, string[] changes)
     {
-        Dictionary<string, string> f = Fields(Html);
+        Dictionary<string, string> f = fields(Html);
         f["__EVENTTARGET"] = button ? "" : control;
         if (button) f[control] = control;
         for (int i = 0; i < changes.Length; i += 2)
             if (changes[i + 1] == null) f.Remove(changes[i]); else f[changes[i]] = changes[i + 1];
         string action = HttpUtility.HtmlDecode(Regex.Match(Html, "<form [^>]*action=\"([^\"]*)\"").Groups[1].Value);
-        return Send(new Uri(new Uri(Url), action).ToString(),
-            string.Join("&", f.Select(kv => kv.Key + "=" + HttpUtility.UrlEncode(kv.Value))));
+        List<string> body = new List<string>();
+        foreach (KeyValuePair<string, string> field in f) body.Add(field.Key + "=" + HttpUtility.UrlEncode(field.Value));
+        return send(new Uri(new Uri(Url), action).ToString(), string.Join("&", body));
     }
 
-    static Dictionary<string, string> Fields(string html)
+    static Dictionary<string, string> fields(string html)
     {
         Dictionary<string, string> f = new Dictionary<string, string>();
         foreach (Match m in Regex.Matches(html, "<input ([^>]*)>"))
         {
-            string a = m.Groups[1].Value, type = Attr(a, "type") ?? "text", name = Attr(a, "name");
+            string a = m.Groups[1].Value, type = attr(a, "type"), name = attr(a, "name"), value = attr(a, "value");
+            if (type == null) type = "text";
             if (name == null || type == "submit" || type == "button") continue;
             if ((type == "radio" || type == "checkbox") && !a.Contains("checked=")) continue;
-            f[name] = Attr(a, "value") ?? (type == "checkbox" ? "on" : "");
+            if (value == null) value = type == "checkbox" ? "on" : "";
+            f[name] = value;
         }
         foreach (Match m in Regex.Matches(html, "<select name=\"([^\"]+)\"[^>]*>(.*?)</select>", RegexOptions.Singleline))
         {
@@ -117,16 +123,16 @@ public class Browser
         return f;
     }
 
-    static string Attr(string attrs, string name)
+    static string attr(string attrs, string name)
     {
         Match m = Regex.Match(attrs, "\\b" + name + "=\"([^\"]*)\"");
         return m.Success ? HttpUtility.HtmlDecode(m.Groups[1].Value) : null;
     }
 
     /// <summary>Calls a method of aging.asmx as its ScriptService callers do; the HTML it returns.</summary>
-    public string Service(string method, string json)
+    public string service(string method, string json)
     {
-        HttpWebRequest r = Request(Root + "aging.asmx/" + method);
+        HttpWebRequest r = request(Root + "aging.asmx/" + method);
         r.Method = "POST";
         r.ContentType = "application/json; charset=utf-8";
         byte[] body = Encoding.UTF8.GetBytes(json);
@@ -138,11 +144,13 @@ public class Browser
     }
 
     /// <summary>The cells of the grid row whose first cell is key, as the page shows them.</summary>
-    public string[] Row(string key)
+    public string[] row(string key)
     {
         Match m = Regex.Match(Html, "<tr[^>]*>\\s*<td[^>]*>" + Regex.Escape(key) + "</td>(.*?)</tr>", RegexOptions.Singleline);
         Assert.True(m.Success, "no row " + key);
-        return Regex.Matches(m.Groups[1].Value, "<td[^>]*>(.*?)</td>").Cast<Match>().Select(c => c.Groups[1].Value).ToArray();
+        List<string> cells = new List<string>();
+        foreach (Match c in Regex.Matches(m.Groups[1].Value, "<td[^>]*>(.*?)</td>")) cells.Add(c.Groups[1].Value);
+        return cells.ToArray();
     }
 }
 
@@ -151,7 +159,7 @@ public static class Db
 {
     const string Conn = "Data Source=127.0.0.1,1433;Initial Catalog=YieldTrend;User ID=phub;Password=phub;Encrypt=false";
 
-    public static DataTable Query(string sql, params SqlParameter[] values)
+    public static DataTable query(string sql, params SqlParameter[] values)
     {
         using (SqlConnection c = new SqlConnection(Conn))
         using (SqlDataAdapter da = new SqlDataAdapter(sql, c))
@@ -163,5 +171,5 @@ public static class Db
         }
     }
 
-    public static void Exec(string sql, params SqlParameter[] values) { Query(sql, values); }
+    public static void exec(string sql, params SqlParameter[] values) { query(sql, values); }
 }

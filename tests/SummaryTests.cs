@@ -8,7 +8,7 @@ public class SummaryTests
 {
     public SummaryTests()
     {
-        Db.Exec("delete from hub_stock where day between '2014-04-01' and '2015-03-31';" +
+        Db.exec("delete from hub_stock where day between '2014-04-01' and '2015-03-31';" +
                 "delete from hub_move where day between '2014-04-01' and '2015-03-31';" +
                 "delete from fg_backlog where day between '2014-04-01' and '2015-03-31';" +
                 "delete from vmi_booking where period between 201401 and 201412;" +
@@ -23,29 +23,29 @@ public class SummaryTests
     }
 
     [Fact]
-    public void SummaryGridInThousandsOrUsdWithItsGroupedHeaders()
+    public void summaryGridInThousandsOrUsdWithItsGroupedHeaders()
     {
-        Browser b = Browser.SignIn("bob");
-        b.Get("InventorySummary.aspx");
-        b.PostBack("isK", "summaryDate", "6/11/2014", "isK", "on");
+        Browser b = Browser.signIn("bob");
+        b.get("InventorySummary.aspx");
+        b.postBack("isK", "summaryDate", "6/11/2014", "isK", "on");
         Assert.Contains("Hub Inventory Summary in 11 Jun,2014", b.Html);
-        Assert.Equal(new[] { "P01", "5", "0", "0", "0", "1", "0", "1", "1", "0", "0", "0", "0", "0", "0", "1" }, b.Row("SUM-A"));
+        Assert.Equal(new string[] { "P01", "5", "0", "0", "0", "1", "0", "1", "1", "0", "0", "0", "0", "0", "0", "1" }, b.row("SUM-A"));
 
-        b.PostBack("isK", "isK", null);
-        Assert.Equal(new[] { "P01", "5,000", "300", "100", "200", "800", "300", "500", "1,000", "0", "0", "0", "0", "0", "200", "1,200" }, b.Row("SUM-A"));
-        Assert.Equal(new[] { "&nbsp;", "5,000", "300", "100", "200", "800", "300", "500", "1,000", "0", "0", "0", "500", "0", "200", "1,700" }, b.Row("Total"));
+        b.postBack("isK", "isK", null);
+        Assert.Equal(new string[] { "P01", "5,000", "300", "100", "200", "800", "300", "500", "1,000", "0", "0", "0", "0", "0", "200", "1,200" }, b.row("SUM-A"));
+        Assert.Equal(new string[] { "&nbsp;", "5,000", "300", "100", "200", "800", "300", "500", "1,000", "0", "0", "0", "500", "0", "200", "1,700" }, b.row("Total"));
         Assert.Contains("PTD HUB-In-Out Status", b.Html);
         Assert.Contains("onclick=\"OpenUpSlide(this,3)\"", b.Html);
         Assert.Contains("onclick=\"clickDetail(this,9)\"", b.Html);
     }
 
     [Fact]
-    public void SummaryDownloadsAsSpreadsheet()
+    public void summaryDownloadsAsSpreadsheet()
     {
-        Browser b = Browser.SignIn("bob");
-        b.Get("InventorySummary.aspx");
-        b.PostBack("isK", "summaryDate", "6/11/2014", "isK", null);
-        b.PostBack("download");
+        Browser b = Browser.signIn("bob");
+        b.get("InventorySummary.aspx");
+        b.postBack("isK", "summaryDate", "6/11/2014", "isK", null);
+        b.postBack("download");
 
         Assert.Equal("application/vnd.ms-excel", b.ContentType);
         Assert.Contains("<?mso-application progid=\"Excel.Sheet\"?>", b.Html);
@@ -56,48 +56,48 @@ public class SummaryTests
     }
 
     [Fact]
-    public void SummaryDrillDownsListTheParts()
+    public void summaryDrillDownsListTheParts()
     {
-        Browser b = Browser.SignIn("bob");
-        string hubIn = b.Service("getHubInOutPartsAmt", "{\"datename\":\"6/11/2014\",\"oem\":\"SUM-A\",\"plant\":\"P01\",\"isHubIn\":true}");
+        Browser b = Browser.signIn("bob");
+        string hubIn = b.service("getHubInOutPartsAmt", "{\"datename\":\"6/11/2014\",\"oem\":\"SUM-A\",\"plant\":\"P01\",\"isHubIn\":true}");
         Assert.Contains("Hub In detail(6/11/2014)", hubIn);
         Assert.Contains("<td>X1</td><td align='right'>300.00</td>", hubIn);
         Assert.Contains("<td>X1</td><td align='right'>100.00</td>",
-            b.Service("getHubInOutPartsAmt", "{\"datename\":\"6/11/2014\",\"oem\":\"\",\"plant\":\"\",\"isHubIn\":false}"));
+            b.service("getHubInOutPartsAmt", "{\"datename\":\"6/11/2014\",\"oem\":\"\",\"plant\":\"\",\"isHubIn\":false}"));
         Assert.Contains("<td>X1</td><td align='right'>800.00</td><td align='right'>300.00</td><td align='right'>500.00</td>",
-            b.Service("getFgPartsAmt", "{\"datename\":\"6/11/2014\",\"oem\":\"SUM-A\",\"plant\":\"P01\"}"));
+            b.service("getFgPartsAmt", "{\"datename\":\"6/11/2014\",\"oem\":\"SUM-A\",\"plant\":\"P01\"}"));
         Assert.Contains("<td>X2</td><td align='right'>200.00</td>",
-            b.Service("getAgingPartsAmt", "{\"datename\":\"6/11/2014\",\"oem\":\"SUM-A\",\"plant\":\"P01\",\"startOV\":-1,\"endOV\":-1}"));
+            b.service("getAgingPartsAmt", "{\"datename\":\"6/11/2014\",\"oem\":\"SUM-A\",\"plant\":\"P01\",\"startOV\":-1,\"endOV\":-1}"));
     }
 
     [Fact]
-    public void AgingByOemOrPlantWithItsGrandTotalAndDetail()
+    public void agingByOemOrPlantWithItsGrandTotalAndDetail()
     {
-        Browser b = Browser.SignIn("bob");
-        string usd = b.Service("getAging", "{\"datename\":\"6/11/2014\",\"siteonly\":false,\"isK\":false}");
+        Browser b = Browser.signIn("bob");
+        string usd = b.service("getAging", "{\"datename\":\"6/11/2014\",\"siteonly\":false,\"isK\":false}");
         Assert.Contains("<tr><td>SUM-A</td><td></td><td>1000</td><td>0</td><td>0</td><td>0</td><td>0</td><td>0</td><td>200</td><td>1200</td></tr>", usd);
         Assert.Contains("<tr><td>Grand Total</td><td></td><td>1000</td><td>0</td><td>0</td><td>0</td><td>500</td><td>0</td><td>200</td><td>1700</td></tr>", usd);
 
-        string k = b.Service("getAging", "{\"datename\":\"6/11/2014\",\"siteonly\":true,\"isK\":true}");
+        string k = b.service("getAging", "{\"datename\":\"6/11/2014\",\"siteonly\":true,\"isK\":true}");
         Assert.Contains("<div>in K/USD</div>", k);
         Assert.Contains("<tr><td></td><td>P02</td><td>0</td><td>0</td><td>0</td><td>0</td><td>1</td><td>0</td><td>0</td><td>1</td></tr>", k);
         Assert.Contains("<tr><td></td><td>Grand Total</td>", k);
 
         Assert.Contains("<td>SUM-A</td><td>P01</td><td>X1</td><td align='right'>1,000.00</td>",
-            b.Service("getAgingPartsAmt", "{\"datename\":\"6/11/2014\",\"oem\":\"SUM-A\",\"plant\":\"\",\"startOV\":84,\"endOV\":99999}"));
-        Assert.Contains("No Aging record  on no date", b.Service("getAging", "{\"datename\":\"no date\",\"siteonly\":false,\"isK\":false}"));
+            b.service("getAgingPartsAmt", "{\"datename\":\"6/11/2014\",\"oem\":\"SUM-A\",\"plant\":\"\",\"startOV\":84,\"endOV\":99999}"));
+        Assert.Contains("No Aging record  on no date", b.service("getAging", "{\"datename\":\"no date\",\"siteonly\":false,\"isK\":false}"));
     }
 
     [Fact]
-    public void OversitByDaysToDueWithItsOverdueTotalAndDetail()
+    public void oversitByDaysToDueWithItsOverdueTotalAndDetail()
     {
-        Browser b = Browser.SignIn("bob");
-        string html = b.Service("getOversit", "{\"datename\":\"6/11/2014\",\"num\":1,\"siteOnly\":false}");
+        Browser b = Browser.signIn("bob");
+        string html = b.service("getOversit", "{\"datename\":\"6/11/2014\",\"num\":1,\"siteOnly\":false}");
         Assert.Contains("Total over due is USD 1,000", html);
         Assert.Contains("<tr><td>SUM-A</td><td></td><td class='otC'>0</td><td class='otC'>0</td><td class='otC'>1000</td><td>0</td><td>0</td><td>0</td><td>0</td><td>200</td><td>1200</td></tr>", html);
         Assert.Contains("<tr><td>SUM-B</td><td></td><td class='otC'>0</td><td class='otC'>0</td><td class='otC'>0</td><td>500</td>", html);
 
-        string parts = b.Service("getOversitPartsAmt", "{\"datename\":\"6/11/2014\",\"oem\":\"SUM-A\",\"plant\":\"\",\"startOV\":-14,\"endOV\":-1,\"title\":\"Over Due 0-2 weeks\"}");
+        string parts = b.service("getOversitPartsAmt", "{\"datename\":\"6/11/2014\",\"oem\":\"SUM-A\",\"plant\":\"\",\"startOV\":-14,\"endOV\":-1,\"title\":\"Over Due 0-2 weeks\"}");
         Assert.Contains("Over Due 0-2 weeks", parts);
         Assert.Contains("<td>SUM-A</td><td>P01</td><td>X1</td><td align='right'>1,000.00</td>", parts);
         Assert.DoesNotContain("X2", parts);
