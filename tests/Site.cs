@@ -107,10 +107,11 @@ public class Browser
         Dictionary<string, string> f = new Dictionary<string, string>();
         foreach (Match m in Regex.Matches(html, "<input ([^>]*)>"))
         {
-            string a = m.Groups[1].Value, type = attr(a, "type"), name = attr(a, "name"), value = attr(a, "value");
+            string a = m.Groups[1].Value, type = attr(a, "type"), name = attr(a, "name");
             if (type == null) type = "text";
             if (name == null || type == "submit" || type == "button") continue;
             if ((type == "radio" || type == "checkbox") && !a.Contains("checked=")) continue;
+            string value = attr(a, "value");
             if (value == null) value = type == "checkbox" ? "on" : "";
             f[name] = value;
         }
